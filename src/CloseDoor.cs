@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class CloseDoor : MonoBehaviour {
+	public ManualDoor door;
+
+	void OnActivate() {
+		door.Close();
+	}
+}

@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+// List data
+public class ConsumablesData {
+	public List<ConsumableData> consumables;
+}

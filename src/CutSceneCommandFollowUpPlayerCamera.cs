@@ -1,0 +1,80 @@
+using UnityEngine;
+using System;
+
+public sealed class CutSceneCommandFollowUpPlayerCamera : CutSceneCommand
+{
+  private Transform CameraTransform
+  {
+    get
+    {
+      return Scene.Camera.transform;
+    }
+  }
+
+  private Vector3 Target
+  {
+    get
+    {
+      return Scene.Player.transform.position + AimPointOffset;
+    }
+  }
+
+  public Vector3 AimPointOffset;
+  public float Time = 3;
+  public float AimSpeedDegreePerSecond = 15;
+
+  private float m_InitialTime;
+
+  public override void Begin()
+  {
+    base.Begin();
+    m_InitialTime = TimeControl.realTime;
+    Scene.Camera.enabled = false;
+  }
+
+  private float GetAngle()
+  {
+    var a = CameraTransform.forward;
+    var b = (Target - CameraTransform.position).normalized;
+    var dot = Vector3.Dot(a, b);
+
+    var angle = (float)System.Math.Acos(dot);
+
+    return angle;
+  }
+
+  public override bool Next()
+  {
+    var t = TimeControl.realTime;
+    if (t > m_InitialTime + Time)
+    {
+      return false;
+    }
+
+    var target = Target;
+
+    var angle = GetAngle();
+
+    if (angle > 0.01)
+    {
+      var deltaTime = t - m_InitialTime;
+
+      var not_lerped_angle = this.AimSpeedDegreePerSecond * Mathf.Deg2Rad;
+      var max_angle = not_lerped_angle * deltaTime;
+
+      var lerp_angle = Math.Min(angle, max_angle);
+
+      var old_rotation = CameraTransform.rotation;
+      CameraTransform.LookAt(target);
+      var new_rotation = CameraTransform.rotation;
+
+      CameraTransform.rotation = Quaternion.Slerp(old_rotation, new_rotation, lerp_angle / angle);
+    }
+    else
+    {
+      CameraTransform.LookAt(target);
+    }
+
+    return true;
+  }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class DestroyObject : MonoBehaviour {
+	public GameObject what;
+
+	void Awake() {
+	}
+
+	void OnActivate() {
+		Destroy(what);
+	}
+}

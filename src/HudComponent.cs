@@ -1,0 +1,33 @@
+using UnityEngine;
+
+public abstract class HudComponent : MonoBehaviourExt
+{
+	protected Player _player;
+
+	public void RegisterPlayer( Player player )
+	{
+		if ( _player != null )
+			return;
+		
+		_player = player;
+		OnPlayerRegistered();
+	}
+
+	public void UnregisterPlayer()
+	{
+		_player = null;
+		OnPlayerUnregistered();
+	}
+
+	public virtual void OnLayout()
+	{		
+	}
+
+	protected virtual void OnPlayerRegistered()
+	{
+	}
+
+	protected virtual void OnPlayerUnregistered()
+	{
+	}
+}

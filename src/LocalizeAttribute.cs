@@ -1,0 +1,4 @@
+using System;
+
+[AttributeUsage(AttributeTargets.Field)]
+public class LocalizeAttribute : Attribute { }

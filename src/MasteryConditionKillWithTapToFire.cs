@@ -1,0 +1,44 @@
+using Zenmetor.Localization;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class MasteryConditionKillWithTapToFire : MasteryCondition
+{
+  #region members
+  private int _numKills;
+  #endregion
+  #region interface
+  public static string GetCondition()
+  {
+    return "kill_with_tap_to_fire";
+  }
+
+  public static string GetDescription(MissionData missionData)
+  {
+    List<string> arguments = missionData.GetMasteryConditionArguments(GetCondition());
+    return Strings.GetStringFormat("Kill {0} enemies with tap-to-fire.", arguments[0]);
+  }
+  #endregion
+  #region virtual
+  protected override void OnKill(Character damager, Character victim, DamageInfo damage)
+  {
+    base.OnKill(damager, victim, damage);
+    if (damager is Player && Singleton.nui.hud.IsPlayerShootingWithPointShooting() == true)
+    {
+      ++_numKills;
+    }
+  }
+
+  protected override void OnMissionFinished(Mission.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
+  {
+    if (Mission.IsSuccess(reason) && IsFulfilled() == false)
+    {
+      if (_numKills >= Util.ConvertGeneric<int>(arguments[0]))
+      {
+        Fulfill();
+      }
+    }
+    base.OnMissionFinished(reason, mission, difficulty);
+  }
+  #endregion
+}

@@ -1,0 +1,8 @@
+public class ShopLogger : LoggerSingleton<ShopLogger>
+{
+	public ShopLogger()
+	{
+		SetLoggerName("Shop");
+		SetLevel(20);
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using Zenmetor.Plugins.AChartEngine;
+
+public class ShopModel : MonoBehaviour
+{
+
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Zenmetor.Localization
+{
+	[AttributeUsage(AttributeTargets.Class)]
+	public class LocalizeAllPropertiesByNameAttribute : Attribute
+	{
+	}
+}

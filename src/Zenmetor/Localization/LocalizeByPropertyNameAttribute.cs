@@ -1,0 +1,9 @@
+using System;
+
+namespace Zenmetor.Localization
+{
+	[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
+	public class LocalizeByPropertyNameAttribute : Attribute
+	{
+	}
+}
