@@ -2,35 +2,35 @@ using System.Xml.Serialization;
 
 public class CommonData {
 	[XmlAttribute]
-	public float maxEnergy { get; private set; }
+	public float maxEnergy { get; set; }
 
 	[XmlAttribute]
-	public float energyIncreasePerMin { get; private set; }
+	public float energyIncreasePerMin { get; set; }
 
 	[XmlAttribute]
-	public int startHard { get; private set; }
+	public int startHard { get; set; }
 
 	[XmlAttribute]
-	public int startSoft { get; private set; }
+	public int startSoft { get; set; }
 
 	[XmlAttribute]
-	public int startRp { get; private set; }
+	public int startRp { get; set; }
 
 	[XmlAttribute]
-	public string startWeapon { get; private set; }
+	public string startWeapon { get; set; }
 	
 	[XmlAttribute]
-	public int startMedkits { get; private set; }
+	public int startMedkits { get; set; }
 
 	[XmlAttribute]
-	public int startDrones { get; private set; }
+	public int startDrones { get; set; }
 
 	[XmlAttribute]
-	public int starsToBlackSuit { get; private set; }
+	public int starsToBlackSuit { get; set; }
 
 	[XmlAttribute]
-	public int tutorialSCReward { get; private set; }
+	public int tutorialSCReward { get; set; }
 
 	[XmlAttribute]
-	public int energyRefillHard { get; private set; }
+	public int energyRefillHard { get; set; }
 }

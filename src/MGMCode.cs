@@ -4,21 +4,21 @@ using System.Xml.Serialization;
 
 public class MGMCodes {
     [XmlAttribute]
-    public bool enabled { get; private set; }
+    public bool enabled { get; set; }
     
     public List<MGMCode> codes;
 }
 
 public class MGMCode {
     [XmlAttribute]
-    public string id { get; private set; }
+    public string id { get; set; }
     
     [XmlAttribute]
-	public int sc { get; private set; }
+	public int sc { get; set; }
 
 	[XmlAttribute]
-	public int rp { get; private set; }
+	public int rp { get; set; }
 
     [XmlAttribute]
-    public int hc { get; private set; }
+    public int hc { get; set; }
 }

@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Hive;
+using static Hive;
 using Zenmetor.Localization;
 
 public class Player : Human

@@ -2,7 +2,7 @@ using System;
 using System.Xml.Serialization;
 using UnityEngine;
 using System.Collections.Generic;
-using Events;
+using static Events;
 
 using Zenmetor.RuntimeDataProtection;
 public class StatsSave : BaseSave<StatsSave, StatsSave.Controller>
