@@ -3,7 +3,6 @@
 //   wait SECONDS | tap PATH | type PATH TEXT | back | show | quit
 using System;
 using System.Globalization;
-using System.Linq;
 using UnityEngine;
 
 static class Program
@@ -24,32 +23,56 @@ static class Program
                 case "wait":
                     PlayerLoop.Run(parts.Length > 1 ? float.Parse(parts[1], CultureInfo.InvariantCulture) : 1f);
                     break;
+                case "tap":
+                    var target = Find(parts);
+                    if (target != null && !UICamera.Tap(target)) Console.WriteLine("tap: " + parts[1] + " takes no touch now");
+                    PlayerLoop.Frame();
+                    break;
+                case "type":
+                    var field = Find(parts);
+                    var input = field != null ? field.GetComponent<UIInput>() : null;
+                    if (input != null) input.Type(parts.Length > 2 ? parts[2] : "");
+                    else if (field != null) Console.WriteLine("type: no text field at " + parts[1]);
+                    PlayerLoop.Frame();
+                    break;
+                case "back":
+                    Input.PressKey(KeyCode.Escape);
+                    PlayerLoop.Frame();
+                    break;
                 case "show":
                     Show();
                     break;
                 case "quit":
-                    Quit();
+                    Application.Quit();
                     return 0;
                 default:
                     Console.WriteLine("unknown input: " + line);
                     break;
             }
         }
-        Quit();
+        Application.Quit();
         return 0;
     }
 
     // the first scene holds one object with the AutoLoader; its LoadOtherScene is set before it wakes, as a scene's is
     static void BuildStartScene()
     {
+        var go = new GameObject("AutoLoader");
+        go.SetActive(false);
+        go.AddComponent<AutoLoader>().LoadOtherScene = "Home";
+        go.SetActive(true);
     }
 
-    static void Quit()
+    static GameObject Find(string[] parts)
     {
-        Application.Quit();
+        if (parts.Length < 2) return null;
+        var path = parts[1].StartsWith("/") ? parts[1] : "/" + parts[1];
+        var go = GameObject.Find(path);
+        if (go == null) Console.WriteLine("no object at " + parts[1]);
+        return go;
     }
 
-    // prints the active objects of the scene, one path a line
+    // what is on the screen: each active widget's path, and a label's text
     static void Show()
     {
         foreach (var root in PlayerLoop.RootObjects)
@@ -59,7 +82,12 @@ static class Program
     static void Print(Transform t, string path)
     {
         if (!t.gameObject.activeSelf) return;
-        Console.WriteLine(path);
+        var widget = t.GetComponent<UIWidget>();
+        if (widget != null && widget.enabled)
+        {
+            var label = widget as UILabel;
+            Console.WriteLine(label != null ? path + " \"" + label.text.Replace("\n", "\\n") + "\"" : path);
+        }
         foreach (Transform child in t)
             Print(child, path + "/" + child.name);
     }

@@ -1,4 +1,4 @@
-using AJavaTools;
+using static AJavaTools;
 using Zenmetor.Localization;
 using Zenmetor.Plugins.AJavaTools_Private;
 using Zenmetor.UnityBuildSystem;

@@ -60,7 +60,7 @@ public class AppGame : MonoBehaviourExt
   }
 
   //---------------------------------------------------------------------
-  [System.Obsolete("Use function with difficulty variable and free listing.", true)]
+  [System.Obsolete("Use function with difficulty variable and free listing.")]
   public void GoToGameLevel(MissionData mission)
   {
     GoToGameLevel(mission, true, Mission.Difficulty.Normal);

@@ -122,7 +122,7 @@ public class BankPopup : NUIPopup
     private void AddItem(BaseShopItem item)
     {
         var iapItem = item as IAPShopItem;
-        BaseShopItemPlate plate = AttachElement<BaseShopItemPlate>("Plates/" + item.prefab, _shopGrid.transform);
+        BaseShopItemPlate plate = AttachElement<BaseShopItemPlate>("Plates/" + item.GetShopPrefabPath(), _shopGrid.transform);
         plate.Init(item);
         plate.onClick = delegate(BaseShopItem i)
         {

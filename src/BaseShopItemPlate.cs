@@ -9,6 +9,12 @@ public abstract class BaseShopItemPlate : NUIElement
 
 	public abstract void Init( BaseShopItem item );
 
+	protected void GetComponent<T>(out T component, string path) where T : Component
+	{
+		component = null;
+		GetComponent(ref component, path);
+	}
+
 	public virtual void SetNumber(int number)
 	{
 	}

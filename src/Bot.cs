@@ -673,7 +673,7 @@ public class Bot : Human {
     public override void OnCoverWasChanged(Cover cover, Cover.Change change) {
         if (!(state is CoverAny) || (state as CoverAny).cover != cover)
             return;
-        if (change == Cover.Change.Removed)
+        if (change == Cover.Change.Uncovered)
             coverRuined = true;
         base.OnCoverWasChanged(cover, change);
     }

@@ -127,7 +127,7 @@ public class Character : MonoBehaviourExt {
             this.to = to;
         }
 
-        public Moving(Vector3 to, bool stayOnEnd, float speed)
+        public Moving(Vector3 to, bool stayOnEnd, float speed = -1.0f)
         {
             this.to = to;
             this.stayOnEnd = stayOnEnd;
@@ -1315,7 +1315,7 @@ public class Character : MonoBehaviourExt {
     //4, Attacking from any place to non moving (standing) target: Amount of damage inflicted to target is equal to correct damage (damage ignoring non counting conditions or omitting attack while it is to much weak). Sniper ignores this condition.
     //5 . Special logic (drone boss).
     
-    public float ProjectileDamage(Character toCharacter, Destructible toCover, bool toObstacle) {
+    public float ProjectileDamage(Character toCharacter, Destructible toCover, bool toObstacle = false) {
         
         float correctDamage = 0.0f;
         float coefficient = 1.0f; // coefficient to multiply with

@@ -199,7 +199,7 @@ public class CheatsPopup : NUIPopup {
         _buttonsLayout.SetMaxSizeForUISimpleButtons();       
     }
     
-    public CheatsPopup OpenEnemies(int page) {
+    public CheatsPopup OpenEnemies(int page = 0) {
         Clear();
 
         List<EnemyData> enemies = Singleton.data.enemies.Values.ToList();
@@ -234,7 +234,7 @@ public class CheatsPopup : NUIPopup {
         return this;
     }
 
-    public CheatsPopup OpenMissions(int page) {
+    public CheatsPopup OpenMissions(int page = 0) {
         Clear();
 
         int perPage = maxButtons - 1;

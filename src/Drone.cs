@@ -198,7 +198,7 @@ public class Drone : Character, IShooter {
                     var pos = Scene.Mission.FightingPos(Mission.CoverFilter.Player);
                     var closer = candidatePlaces.Where(p => Vector3.Distance(p.place, pos) <= Vector3.Distance(center, pos));
                     if (closer.Any()) {
-                        candidatePlaces = closer;
+                        candidatePlaces = closer.ToHashSet();
                     }
                 }
 

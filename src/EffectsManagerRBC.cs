@@ -638,7 +638,7 @@ public class EffectsManagerRBC : MonoBehaviour
 		return _qualityLevel;
 	}
 
-	public void PlayCachedSound(string soundName, Vector3 point)
+	public void PlayCachedSound(string soundName, Vector3 point = default(Vector3))
 	{
 		ISoundEffect hitSound = null;
 		if (!_soundCache.TryGetValue(soundName, out hitSound))
@@ -676,7 +676,7 @@ public class EffectsManagerRBC : MonoBehaviour
 		return 0;
 	}
 
-	public void OnHit(Character character, Collider collider, Vector3 point, Vector3 normal, Vector3 vel, bool ricochet, DamageInfo info, Weapon weapon)
+	public void OnHit(Character character, Collider collider, Vector3 point, Vector3 normal, Vector3 vel, bool ricochet, DamageInfo info = null, Weapon weapon = null)
 	{
 		bool backSide = Vector3.Dot(Scene.Camera.transform.forward, (point - Scene.Camera.transform.position).normalized) <= 0;
 

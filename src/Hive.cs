@@ -316,11 +316,11 @@ public class Hive: MonoBehaviourExt {
 		onGrenadingChanged();
 	}
 
-	public GameObject Spawn(string what, GameObject parent, Action<EnemyInfo> preProcess, Action<Character> postProcess) {
-		if (!Singleton.data.enemies.ContainsKey(what)) {
+	public GameObject Spawn(string id, GameObject parent = null, Action<EnemyInfo> preProcess = null, Action<Character> postProcess = null) {
+		if (!Singleton.data.enemies.ContainsKey(id)) {
 			return null;
 		}
-		var data = Singleton.data.enemies[what];
+		var data = Singleton.data.enemies[id];
 		EnemyCover cover = null;
 		if (!data.HasMod("drone") && !data.HasMod("chicken")) {
 			cover = SelectCover(data);

@@ -96,8 +96,8 @@ public class Home : MonoBehaviourExt
         int popupsCount = Singleton.nui.GetActivePopupsCount();
         if (Util.DoRarely(this, "upgrades_notify", 1f) && !Singleton.loader.IsLoadingOrFading())
         {
-            string upgradedEntityCodename;
-            UpgradesSave.Upgrade upgrade = Singleton.playerInfo.upgrades.GetJustCompletedUpgrade(out upgradedEntityCodename);
+            string upgradedEntityCodename = null;
+            UpgradesSave.Upgrade upgrade = Singleton.playerInfo.upgrades.GetJustCompletedUpgrade(ref upgradedEntityCodename);
             if (upgrade != null && popupsCount == 0 && !(Singleton.nui.screen is UpgradeScreen) && !(Singleton.nui.screen is StoryScreen))
             {
                 if (GameObject.Find("StoryScreen(Clone)"))

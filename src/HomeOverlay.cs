@@ -3,8 +3,8 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 
-using AAds = Zenmetor.Plugins.AAds;
-using AJavaTools;
+using Zenmetor.Plugins.AAds;
+using static AJavaTools;
 using Zenmetor;
 using Zenmetor.Localization;
 
@@ -181,7 +181,7 @@ public class HomeOverlay : NUIWindow
             if ( Application.internetReachability != NetworkReachability.NotReachable ) {
                 GameAnalytics.LogAddCurrencyClicked("home");
 
-                BankPopup.Open();
+                BankPopup.Open(0);
             }
             else
             {

@@ -1,9 +1,9 @@
 using System;
 using System.Text;
-using AAds;
+using static AAds;
 using UnityEngine;
 using Zenmetor.Localization;
-using AJavaTools;
+using static AJavaTools;
 using Zenmetor.Plugins.ASocial;
 using Zenmetor.Plugins.AAds;
 using Zenmetor.Plugins.AInAppPurchase;

@@ -85,7 +85,7 @@ public class Human : Character, IShooter
 		upperStates = new StateMachine<Character.UpperState>(
 			new UpperNone(),
 			OnEnter, OnUpdate, OnLeave,
-			s => Specify((Character.CharState)s));
+			s => (Character.UpperState)Specify((Character.CharState)s));
 		gizmoText += c => upperState is UpperNone ? string.Empty : upperState.ToStringShort();
 		gizmoSelected += c => "u-plan: " + upperStates.planStr;
 		gizmoSelected += c => "u-history: " + upperStates.historyStr;
@@ -844,7 +844,7 @@ public class Human : Character, IShooter
 		return shootingTo;
 	}
 
-	public Transform GetMuzzle(Weapon weapon, int barrel)
+	public Transform GetMuzzle(Weapon weapon, int barrel = 0)
 	{
 		return humanWeapon.GetMuzzle(weapon, barrel);
 	}

@@ -254,7 +254,7 @@ public class HumanWeapon : MonoBehaviourExt
 		}
 	}
 
-	public void ShowWeapon( bool show )
+	public void ShowWeapon( bool show = true )
 	{
 		if ( m_weaponModel1 )
 			m_weaponModel1.SetActive(show) ;

@@ -26,7 +26,7 @@ public class IAPBuyPopup : NUIPopup
 		
 		UILabel title = AttachLabel(80);
 		title.text = Strings.GetString("Please wait...");
-		LayoutAbsolute(title, UIAnchorCustom.Side.Center);
+		LayoutAbsolute(title, UIAnchorCustom.Side.Center, 0f, 0f, null);
 		SetZOrder(title, -1);
 		
 		base.OnActivate ();

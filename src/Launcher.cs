@@ -4,7 +4,7 @@ using System;
 public class Launcher : Weapon {
 	private CountdownTimer launchTimer = new CountdownTimer();
 
-    public LauncherData			data			{ get { return aal as LauncherData; } }
+    public LauncherData			data			{ get { return _data as LauncherData; } }
 
     public int					launches		{ get; set; }
 	public float                damageMod      { get; set; }
@@ -23,8 +23,8 @@ public class Launcher : Weapon {
 			launchTimer.Run(Util.ApplyRandomness(0.5f, 0.8f));
             --launches;
             Transform nozzle = owner.GetMuzzle(this, 0);
-			if (aal.shotSound.Length > 0) { 
-				Scene.EffectsManager.PlayCachedSound(aal.shotSound, nozzle.position); 
+			if (_data.shotSound.Length > 0) { 
+				Scene.EffectsManager.PlayCachedSound(_data.shotSound, nozzle.position); 
 			}
 			   
 			GameObject rocket3 = GameObject.Instantiate(Resources.Load(data.modelPath), nozzle.position, nozzle.rotation) as GameObject;

@@ -133,6 +133,10 @@ public class NUIElement : MonoBehaviour
 	{
 		return AttachElement<NUIElement>(prefabPath, parent).GetComponent<T>();
 	}
+	public T AttachPrefab<T>(string prefabPath) where T: Component
+	{
+		return AttachElement<NUIElement>(prefabPath).GetComponent<T>();
+	}
 	public void DetachElement(NUIElement element)
 	{
 		_childs.Remove(element);

@@ -45,13 +45,13 @@ public class NotEnoughEnergyPopup : InfoPopup
 		}
 		else
 		{
-			BankPopup.Open(soft : false);
+			BankPopup.Open(0);
 		}
 	}
 	
 	void Update()
 	{
-		if (this.DoRarely("energy_time_update", 1F))
+		if (Util.DoRarely(this, "energy_time_update", 1F))
 		{
 			var stats = Singleton.playerInfo.stats;
 

@@ -1,4 +1,4 @@
-using AJavaTools;
+using static AJavaTools;
 using UnityEngine;
 using UnityCommon;
 

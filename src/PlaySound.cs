@@ -1,4 +1,4 @@
-using SoundManager;
+using Zenmetor.SoundManager;
 using UnityEngine;
 
 public class PlaySound : UniversalAction {

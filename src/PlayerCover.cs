@@ -54,7 +54,7 @@ public class PlayerCover : Cover
     return (Quaternion.Euler(0, cameraAngleDirection, 0) * transform.forward);
   }
 
-  public Vector2 GetAngleYConstraints(bool inWorld)
+  public Vector2 GetAngleYConstraints(bool inWorld = false)
   {
     var start = inWorld ? transform.rotation.eulerAngles.y + angleConstraintDirection : 0;
     return new Vector2(start - angleConstraintSpread / 2, start + angleConstraintSpread / 2);

@@ -480,7 +480,7 @@ public class ProjectileManager : MonoBehaviour
 
 								float ricochetProbability = Scene.EffectsManager.GetRicochetProbability(cRaycastHit.collider, angle);
 
-								if (_projectiles[i].collisions == 0 && !(character is Bot) && firearm.ammunition == WeaponData.AmmoType.FMJ &&
+								if (_projectiles[i].collisions == 0 && !(character is Bot) && firearm.ammunition == WeaponData.AmmoType.Jacketed &&
 								    ((1 << hitObject.layer) & (Const.MaskObstacles | Const.MaskAllHitable)) != 0 &&
 								    Util.Chance(ricochetProbability*100)
 								    )

@@ -366,7 +366,7 @@ public class Scene : MonoBehaviourExt
 		}
 	}
 
-    public static bool FilterChar(Character c, bool excludeDead)
+    public static bool FilterChar(Character c, bool excludeDead = true)
     {
         return c.enabled && c.gameObject.activeInHierarchy && (excludeDead ? c.IsAlive() : true);
     }

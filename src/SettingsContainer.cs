@@ -99,7 +99,7 @@ public class SettingsContainer : PausePopupContainer
 		var anchor = obj.transform;
 		SetZOrder(anchor, -1);
 
-		var label = AttachLabel(29f, transform: anchor);
+		var label = AttachLabel(29f, 0, anchor);
 		label.pivot = UIWidget.Pivot.Right;
 		label.transform.localPosition = new UnityEngine.Vector3(textPosX, 0f, -1f);
 		label.text = title;
@@ -125,7 +125,7 @@ public class SettingsContainer : PausePopupContainer
 		var anchor = obj.transform;
 		SetZOrder(anchor, -1);
 
-		var label = AttachLabel(29f, transform:anchor);
+		var label = AttachLabel(29f, 0, anchor);
 		label.pivot = UIWidget.Pivot.Right;
 		label.transform.localPosition = new UnityEngine.Vector3(textPosX, 0f, -1f);
 		label.text = title;

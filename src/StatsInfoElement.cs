@@ -96,10 +96,10 @@ public class StatsInfoElement : NUIElement
             val = val * (_maxValSubstitute - _minValSubstitute) / _maxValue + _minValSubstitute;
         }
 
-        var v = _valLabel.GetOrAddComponent<UIAnimationCountText>();
+        var v = _valLabel.gameObject.GetOrAddComponent<UIAnimationCountText>();
         v.destroyOnFinish = false;
         v.round = Mathf.Ceil(val) == val;
-        v.Setup(_prevVal, val, delay: 0, duration: 0.33f, easing: Interpolators.EasingType.SinusoidalOut, func: (f) => f.ToString("0.#")).Play();
+        v.Setup(_prevVal, val, 0, 0.33f, Interpolators.EasingType.SinusoidalOut, (f) => f.ToString("0.#")).Play();
         _prevVal = val;
 
         if (alternativeVal != null)
@@ -111,10 +111,10 @@ public class StatsInfoElement : NUIElement
                 alt = alt * (_maxValSubstitute - _minValSubstitute) / _maxValue + _minValSubstitute;
             }
 
-            var v2 = _alternativeValLabel.GetOrAddComponent<UIAnimationCountText>();
+            var v2 = _alternativeValLabel.gameObject.GetOrAddComponent<UIAnimationCountText>();
             v2.destroyOnFinish = false;
             v2.round = Mathf.Ceil(alt) == alt;
-            v2.Setup(_prevAlternativeVal, alt, delay: 0, duration: 0.33f, easing: Interpolators.EasingType.SinusoidalOut, func: (f) => f.ToString("0.#")).Play();
+            v2.Setup(_prevAlternativeVal, alt, 0, 0.33f, Interpolators.EasingType.SinusoidalOut, (f) => f.ToString("0.#")).Play();
             _prevAlternativeVal = alt;
         }
     }
@@ -159,7 +159,7 @@ public class StatsInfoElement : NUIElement
         _anims.StopAndClear();
         ResetSmooth();
 
-        var alpha = gameObject.AddComponent<UIAnimationAlpha>().Setup(0.01f, 1f, delay, duration: 0.3f, easing: Interpolators.EasingType.BackIn);
+        var alpha = gameObject.AddComponent<UIAnimationAlpha>().Setup(0.01f, 1f, delay, 0.3f, Interpolators.EasingType.BackIn);
         alpha.animateChildren = true;
         alpha.includeInactive = true;
         _anims.Add(alpha);

@@ -44,7 +44,7 @@ public class TutorialInfoPopup : NUIPopup
 	/// <param name="buttonText">Button text</param>
 	/// <param name="speaker">Choose speaker *for image*</param>
 	/// <param name="onClick">On button click event</param>
-	public void Init(string title, string text, string buttonText, Tutorial.Speakers speaker, System.Action onClick)
+	public void Init(string title, string text, string buttonText, Tutorial.Speakers speaker, System.Action onClick = null)
 	{
 		Init(title, text, null, buttonText, UIMainButton.Style.Normal, UIMainButton.Style.Normal, speaker, null, onClick);
 	}

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Zenmetor;
-using Tutorial = Zenmetor.Tutorial;
 using UnityEngine;
 
 
@@ -232,6 +231,12 @@ public class TutorialTip : NUIElement
             }
         }
     }    
+
+    protected void GetComponent<T>(out T component, string path) where T : Component
+    {
+        component = null;
+        GetComponent(ref component, path);
+    }
 
     //-------------------------------------------------------------------------------
 	/// Use this for initialization

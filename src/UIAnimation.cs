@@ -111,7 +111,7 @@ public abstract class UIAnimation : MonoBehaviour
     /// <summary>
     /// Shorthand method to set the fields essential for playing animation in one call
     /// </summary>
-    public UIAnimation Setup(float delayAfterStart_, float duration_, Interpolators.EasingType easingType_)
+    public UIAnimation Setup(float delayAfterStart_, float duration_, Interpolators.EasingType easingType_ = Interpolators.EasingType.Linear)
     {
         delayAfterStart = delayAfterStart_;
         duration = duration_;

@@ -90,7 +90,7 @@ public class UIAnimationScaleRelative : UIAnimationScale
 	}
 
 	public UIAnimationScaleRelative Setup(Vector2 from, Vector2 to, float delay, float duration,
-		Interpolators.EasingType easingType)
+		Interpolators.EasingType easingType = Interpolators.EasingType.Linear)
 	{
 		this.from = from;
 		this.to = to;

@@ -22,12 +22,12 @@ public class UIGridLayout : NUIElement
 
     public int itemsCount       { get { return _cells.Count; } }
 
-    public void AddItemInRow(GameObject item, int row)
+    public void AddItemInRow(GameObject item, int row = 0)
     {
         AddItem(item, colCount, row);
     }
     
-    public void AddItemInCol(GameObject item, int col)
+    public void AddItemInCol(GameObject item, int col = 0)
     {
         AddItem(item, col, rowCount);
     }

@@ -193,7 +193,7 @@ public class UIMainButton : UIBaseButton
 		return _anims.IsPlaying();
 	}
 	
-	public void PlayAppearAnimation(float delay)
+	public void PlayAppearAnimation(float delay = 0f)
 	{
 		if (!gameObject.activeSelf)
 		{

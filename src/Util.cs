@@ -135,7 +135,7 @@ public static class Util {
         return angle;
     }
 
-    public static float PingPong(float time, float period, float from, float to, bool sinus) {
+    public static float PingPong(float time, float period, float from, float to, bool sinus = false) {
         float diff = to-from;
         if (sinus)
             return (Mathf.Sin(time/period*Mathf.PI*2)+1)/2 * diff + from;
@@ -209,7 +209,7 @@ public static class Util {
         return damage;
     }
 
-    public static void ExplosionDealsDamage(float damageInCenter, float damageOnBorder, float damageRandomness, Vector3 center, float radius, float innerRadius, Character source, Consumable consumable, float impulse, Func<Character, bool> charFilter, Func<Destructible, bool> destructibleFilter) {
+    public static void ExplosionDealsDamage(float damageInCenter, float damageOnBorder, float damageRandomness, Vector3 center, float radius, float innerRadius, Character source, Consumable consumable, float impulse, Func<Character, bool> charFilter = null, Func<Destructible, bool> destructibleFilter = null) {
         foreach (Character c in Scene.Nearby<Character>(center, radius + innerRadius)) {
             if (charFilter != null && !charFilter(c))
                 continue;
@@ -358,7 +358,7 @@ public static class Util {
     /// at least should work better than simple Chance()
     /// possible problems: if check is being performed simultaneously by, say, 1000 items
     /// (they will all have the variation component for the whole session)
-    public static bool ChancePerTime(float percent, object obj, string name, float recheckDelay) {
+    public static bool ChancePerTime(float percent, object obj, string name, float recheckDelay = 1f) {
         return obj != null ? DoRarely(obj, name, recheckDelay) && Chance(percent) : Chance(percent);
     }
 
@@ -681,7 +681,7 @@ public static class Util {
         return obj.GetParent().FindComponentUpwards<TComponent>();
     }
 
-    public static int MeasureChildDepth(GameObject child, GameObject parent) {
+    public static int MeasureChildDepth(this GameObject child, GameObject parent) {
         int depth = 0;
         while (child != parent && child != null) {
             ++depth;
@@ -946,7 +946,7 @@ public static class Util {
         return result ? result :  obj.AddComponent<T>();
     }
 
-    public static void SafeDestroyComponent<T>(GameObject obj) where T : Component {
+    public static void SafeDestroyComponent<T>(this GameObject obj) where T : Component {
         SafeDestroyComponent<T>(obj, false);
     }
 
@@ -1404,7 +1404,7 @@ public static class Util {
     }
 
     // removes the outer type prefix (up to '+') from the ToString() representation
-    public static string ToStringShort(object value) {
+    public static string ToStringShort(this object value) {
         return ToStringShort(value.ToString());
     }
 
@@ -1579,7 +1579,7 @@ public static class Util {
         b = !b;
     }
 
-    public static void RotateToCamera(Transform transform) {
+    public static void RotateToCamera(this Transform transform) {
         transform.forward = Scene.MainCamera.transform.forward;
     }
 

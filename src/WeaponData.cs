@@ -225,7 +225,7 @@ public static class TypeExtension {
 		return t.ToString() + "Type";
 	}
 
-	public static string ToLocalizedName(this WeaponData.Type t, bool plural) {
+	public static string ToLocalizedName(this WeaponData.Type t, bool plural = false) {
 		switch(t) {
 		case WeaponData.Type.Smg:
 			return plural ? Zenmetor.Localization.Strings.GetString("SMGs") : Zenmetor.Localization.Strings.GetString("SMG");

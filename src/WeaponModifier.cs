@@ -39,7 +39,7 @@ public class CustomModifier : WeaponModifier {
     }
     
     public override bool CanOverrideAmmunition(WeaponData.AmmoType ammoType) {
-        return ammoType == WeaponData.AmmoType.Normal		||
+        return ammoType == WeaponData.AmmoType.Jacketed		||
                ammoType == WeaponData.AmmoType.Explosive	||
                ammoType == WeaponData.AmmoType.ArmorPiercing ||
                ammoType == WeaponData.AmmoType.Incendiary;

@@ -45,6 +45,7 @@ namespace UnityEngine
         public WrapMode wrapMode;
         public AnimationBlendMode blendMode;
         public float length { get { return clip != null ? clip.length : 0f; } }
+        public static implicit operator bool(AnimationState s) { return s != null; }
         public void AddMixingTransform(Transform mix) { }
         public void AddMixingTransform(Transform mix, bool recursive) { }
     }
@@ -59,7 +60,7 @@ namespace UnityEngine
         public WrapMode wrapMode;
         public AnimatorCullingMode cullingType;
 
-        public AnimationState this[string name] { get { return State(name); } }
+        public AnimationState this[string name] { get { AnimationState s; return states.TryGetValue(name, out s) ? s : null; } }
         AnimationState State(string name)
         {
             AnimationState s;
@@ -211,6 +212,8 @@ namespace UnityEngine
 
         public Transform GetBoneTransform(HumanBodyBones bone) { Transform t; return bones.TryGetValue(bone, out t) ? t : transform; }
         public void SetIKPosition(AvatarIKGoal goal, Vector3 p) { }
+        public Vector3 GetIKPosition(AvatarIKGoal goal) { return transform.position; }
+        public Quaternion GetIKRotation(AvatarIKGoal goal) { return transform.rotation; }
         public void SetIKPositionWeight(AvatarIKGoal goal, float w) { }
         public void SetIKRotation(AvatarIKGoal goal, Quaternion r) { }
         public void SetIKRotationWeight(AvatarIKGoal goal, float w) { }

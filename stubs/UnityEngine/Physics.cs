@@ -68,6 +68,7 @@ namespace UnityEngine
     public class BoxCollider : Collider
     {
         public Vector3 center, size = Vector3.one;
+        public Vector3 extents { get { return size * 0.5f; } set { size = value * 2f; } }
         public override Bounds bounds { get { return new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale)); } }
     }
     public class SphereCollider : Collider
@@ -163,6 +164,7 @@ namespace UnityEngine
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hit) { hit = new RaycastHit(); return false; }
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hit, float distance) { hit = new RaycastHit(); return false; }
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hit, float distance, int layerMask) { hit = new RaycastHit(); return false; }
+        public static bool SphereCast(Ray ray, float radius, float distance, int layerMask) { return false; }
         public static RaycastHit[] SphereCastAll(Ray ray, float radius) { return new RaycastHit[0]; }
         public static RaycastHit[] SphereCastAll(Ray ray, float radius, float distance) { return new RaycastHit[0]; }
         public static RaycastHit[] SphereCastAll(Ray ray, float radius, float distance, int layerMask) { return new RaycastHit[0]; }
@@ -199,6 +201,8 @@ namespace UnityEngine
         public static bool CalculatePath(Vector3 source, Vector3 target, int passableMask, NavMeshPath path) { path.corners = new[] { source, target }; path.status = NavMeshPathStatus.PathComplete; return true; }
     }
 
+    public class NavMeshObstacle : Behaviour { public float radius = 0.5f, height = 2f; public Vector3 velocity; public bool carving; }
+
     public class NavMeshAgent : Behaviour
     {
         public float speed = 3.5f, angularSpeed = 120f, acceleration = 8f, stoppingDistance, radius = 0.5f, height = 2f, baseOffset, avoidancePriority = 50;
@@ -226,4 +230,21 @@ namespace UnityEngine
         public bool Warp(Vector3 p) { transform.position = p; return true; }
         public void Move(Vector3 offset) { transform.position += offset; }
     }
+}
+
+namespace UnityEngine
+{
+    public struct JointLimits { public float min, max, minBounce, maxBounce; }
+
+    public class Joint : Component
+    {
+        public Rigidbody connectedBody;
+        public float breakForce = float.PositiveInfinity, breakTorque = float.PositiveInfinity;
+    }
+    public class FixedJoint : Joint { }
+    public class SpringJoint : Joint { public float spring, damper, minDistance, maxDistance; }
+    public class CharacterJoint : Joint { public Vector3 axis, swingAxis; public SoftJointLimit lowTwistLimit, highTwistLimit, swing1Limit, swing2Limit; }
+    public struct SoftJointLimit { public float limit, spring, damper, bounciness; }
+    public class HingeJoint : Joint { public JointLimits limits; public bool useLimits; }
+    public class ConstantForce : Behaviour { public Vector3 force, relativeForce, torque, relativeTorque; }
 }

@@ -346,6 +346,9 @@ namespace UnityEngine
         public static float lodBias { get; set; }
     }
 
+    public class LightProbes : Object { public int count { get { return 0; } } }
+    public static class LightmapSettings { public static LightProbes lightProbes { get; set; } }
+
     public static class RenderSettings
     {
         public static bool fog { get; set; }

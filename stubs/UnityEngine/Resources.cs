@@ -5,7 +5,9 @@
 // Prefab text form, one line per object:   path/under/root: ComponentType OtherType
 // followed by indented lines for an inspector field the code needs:   ComponentType.field=value
 // A value is a number, a bool, an enum name, "x,y[,z[,w]]" for vectors and colours, text for strings,
-// "@path" for an object of the prefab (or "@path:Type" for one of its components), "a|b|c" for an array or list.
+// "@path" for an object of the prefab (or "@path:Type" for one of its components), "a|b|c" for an array or list,
+// a Resources path for an asset (texture, material...), "{field=value;field=value}" for a [Serializable] class or
+// struct, "time,value[,inTangent,outTangent]|..." for an AnimationCurve.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -103,6 +105,31 @@ namespace UnityEngine
 
     static class Prefab
     {
+        // splits at a separator outside braces
+        static string[] SplitTop(string value, char separator)
+        {
+            var parts = new List<string>();
+            int depth = 0, start = 0;
+            for (int i = 0; i < value.Length; i++)
+            {
+                if (value[i] == '{') depth++;
+                else if (value[i] == '}') depth--;
+                else if (value[i] == separator && depth == 0) { parts.Add(value.Substring(start, i - start)); start = i + 1; }
+            }
+            parts.Add(value.Substring(start));
+            return parts.ToArray();
+        }
+
+        static FieldInfo FindField(Type type, string name)
+        {
+            for (var t = type; t != null; t = t.BaseType)
+            {
+                var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (f != null) return f;
+            }
+            return null;
+        }
+
         public static GameObject Parse(string name, string[] lines)
         {
             GameObject root = null;
@@ -183,10 +210,13 @@ namespace UnityEngine
         {
             var inv = CultureInfo.InvariantCulture;
             if (type == typeof(string)) return value.Replace("\\n", "\n");
+            if (type == typeof(AnimationCurve))
+                return new AnimationCurve(SplitTop(value, '|').Select(k => k.Split(',').Select(n => float.Parse(n.Trim(), inv)).ToArray())
+                    .Select(n => n.Length >= 4 ? new Keyframe(n[0], n[1], n[2], n[3]) : new Keyframe(n[0], n[1])).ToArray());
             if (type.IsArray || (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)))
             {
                 var et = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
-                var items = value.Length == 0 ? new string[0] : value.Split('|');
+                var items = value.Length == 0 ? new string[0] : SplitTop(value, '|');
                 var arr = Array.CreateInstance(et, items.Length);
                 for (int i = 0; i < items.Length; i++) arr.SetValue(Convert(items[i].Trim(), et, root, byPath), i);
                 if (type.IsArray) return arr;
@@ -195,6 +225,23 @@ namespace UnityEngine
                 return list;
             }
             value = value.Trim();
+            if (value.StartsWith("{") && value.EndsWith("}"))
+            {
+                // a [Serializable] class or struct: {field=value;field=value}
+                var obj = Activator.CreateInstance(type, true);
+                foreach (var pair in SplitTop(value.Substring(1, value.Length - 2), ';'))
+                {
+                    int eq = pair.IndexOf('=');
+                    if (eq < 0) continue;
+                    var f = FindField(type, pair.Substring(0, eq).Trim());
+                    if (f == null) throw new InvalidDataException(type.Name + " has no field " + pair.Substring(0, eq).Trim());
+                    f.SetValue(obj, Convert(pair.Substring(eq + 1), f.FieldType, root, byPath));
+                }
+                return obj;
+            }
+            if (typeof(Object).IsAssignableFrom(type) && !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject) && !value.StartsWith("@"))
+                return Resources.Load(value, type);
+            value = value.Trim();
             if (value.StartsWith("@"))
             {
                 var refPath = value.Substring(1);
@@ -202,8 +249,7 @@ namespace UnityEngine
                 int c = refPath.IndexOf(':');
                 if (c >= 0) { comp = refPath.Substring(c + 1); refPath = refPath.Substring(0, c); }
                 GameObject go;
-                if (!byPath.TryGetValue(refPath, out go)) go = root.transform.Find(refPath.Contains("/") ? refPath.Substring(refPath.IndexOf('/') + 1) : "") != null ? root.transform.Find(refPath.Substring(refPath.IndexOf('/') + 1)).gameObject : null;
-                if (go == null) throw new InvalidDataException("prefab reference not found: " + value);
+                if (!byPath.TryGetValue(refPath, out go)) throw new InvalidDataException("prefab reference not found: " + value);
                 if (type == typeof(GameObject)) return go;
                 if (comp != null) return go.GetComponent(PlayerLoop.FindType(comp));
                 return go.GetComponent(type);

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+//----------------------------------------------------------------------------
+// Something a character carries in its inventory (the weapons are equippable items).
+
+public class Item : MonoBehaviour
+{
+}

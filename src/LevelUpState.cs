@@ -1,0 +1,5 @@
+public enum LevelUpState
+{
+	NotAvailable = 0,
+	CanShow = 1,
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class NUIScreen : NUIWindow
+{
+	public override DepthOrderPriority GetDepthOrderPriority()
+	{
+		return DepthOrderPriority.Screen;
+	}
+}

@@ -1,0 +1,16 @@
+// Stand-in for the VideoAds plug-in's award notice: the rewards granted for watched videos and their sum.
+using System;
+using System.Collections.Generic;
+
+public class VideoAdsAwardEventArgs : EventArgs
+{
+	public VideoAdsAwardEventArgs(IList<VideoAdsReward> rewards)
+	{
+		Rewards = rewards;
+		foreach (var reward in rewards)
+			Sum += reward.Amount;
+	}
+
+	public IList<VideoAdsReward> Rewards { get; private set; }
+	public int Sum { get; private set; }
+}
