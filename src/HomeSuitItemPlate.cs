@@ -9,9 +9,21 @@ public class HomeSuitItemPlate : HomeItemPlate
 		button1.onClick += () => Singleton.nui.OpenStatsUpgradeScreen();
 	}
 
+	// the buttons are awake from Start on; later activations refresh in OnEnable
+	bool _started;
+
+	void Start()
+	{
+		_started = true;
+		Refresh();
+	}
+
 	void OnEnable()
 	{
-		Refresh();
+		if (_started)
+		{
+			Refresh();
+		}
 	}
 
 	public void Refresh()

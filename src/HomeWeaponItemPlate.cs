@@ -10,9 +10,21 @@ public class HomeWeaponItemPlate : HomeItemPlate
 		button2.onClick += () => Singleton.nui.OpenShopScreenWeapons();
 	}
 
+	// the buttons are awake from Start on; later activations refresh in OnEnable
+	bool _started;
+
+	void Start()
+	{
+		_started = true;
+		Refresh();
+	}
+
 	void OnEnable()
 	{
-		Refresh();
+		if (_started)
+		{
+			Refresh();
+		}
 	}
 
 	public void Refresh()

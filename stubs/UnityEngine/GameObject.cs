@@ -247,7 +247,8 @@ namespace UnityEngine
             if (destroyed) return;
             if (inScene && activeInHierarchy) Deactivate();
             foreach (var child in transformField.children.ToArray()) child.gameObject.DestroyNow();
-            foreach (var c in components.ToArray()) c.DestroyComponent(false);
+            // the components go in the reverse order of their making, the first one (often a singleton) last
+            for (int i = components.Count - 1; i >= 0; i--) components[i].DestroyComponent(false);
             if (transformField.parent != null) transformField.Detach();
             PlayerLoop.RemoveRoot(this);
             destroyed = true;

@@ -99,7 +99,8 @@ namespace UnityEngine
             pendingLevel = null; pendingOperation = null; isQuitting = false;
         }
 
-        /// <summary>Names a level and what builds it (the host's part: level 0 is the first scene). Other levels load empty.</summary>
+        /// <summary>Names a level and what builds it (the host's part: level 0 is the first scene). Other levels load
+        /// the objects of their stand-in prefab Resources/Levels/NAME where the project ships one, else empty.</summary>
         public static void AddLevel(string name, Action build)
         {
             if (!levelNames.Contains(name)) levelNames.Add(name);
@@ -135,8 +136,18 @@ namespace UnityEngine
             Time.LevelLoaded();
             Action build;
             if (levelBuilders.TryGetValue(name, out build)) build();
+            else LoadLevelStandIn(name);
             PlayerLoop.SendToAll("OnLevelWasLoaded", loadedLevel);
             if (op != null) { op.progress = 1f; op.isDone = true; }
+        }
+
+        // a level's objects, where the project ships a stand-in for that scene as a prefab (Resources/Levels/NAME)
+        static void LoadLevelStandIn(string name)
+        {
+            var level = Resources.Load("Levels/" + name) as GameObject;
+            if (level == null) return;
+            var root = (GameObject)Object.Instantiate(level);
+            root.name = level.name;
         }
 
         public static void Quit()
