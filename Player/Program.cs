@@ -2,7 +2,9 @@
 // game's AutoLoader, LoadOtherScene "Home"), then runs the player loop and reads the device's input as lines:
 //   wait SECONDS | tap PATH | type PATH TEXT | back | show | quit
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using UnityEngine;
 
 static class Program
@@ -31,7 +33,11 @@ static class Program
                 case "type":
                     var field = Find(parts);
                     var input = field != null ? field.GetComponent<UIInput>() : null;
-                    if (input != null) input.Type(parts.Length > 2 ? parts[2] : "");
+                    if (input != null)
+                    {
+                        input.text = "";
+                        input.Type(parts.Length > 2 ? parts[2] : "");
+                    }
                     else if (field != null) Console.WriteLine("type: no text field at " + parts[1]);
                     PlayerLoop.Frame();
                     break;
@@ -63,32 +69,47 @@ static class Program
         go.SetActive(true);
     }
 
+    // a path as `show` prints it: names from a root object down, NAME#N for the N-th active one of that name
     static GameObject Find(string[] parts)
     {
         if (parts.Length < 2) return null;
-        var path = parts[1].StartsWith("/") ? parts[1] : "/" + parts[1];
-        var go = GameObject.Find(path);
-        if (go == null) Console.WriteLine("no object at " + parts[1]);
-        return go;
+        Transform found = null;
+        var candidates = PlayerLoop.RootObjects.Select(r => r.transform);
+        foreach (var part in parts[1].Trim('/').Split('/'))
+        {
+            int hash = part.LastIndexOf('#'), n;
+            var name = hash > 0 && int.TryParse(part.Substring(hash + 1), out n) ? part.Substring(0, hash) : part;
+            n = name == part ? 1 : int.Parse(part.Substring(hash + 1));
+            found = candidates.Where(t => t.name == name && t.gameObject.activeSelf).Skip(n - 1).FirstOrDefault();
+            if (found == null) break;
+            candidates = found.Cast<Transform>();
+        }
+        if (found == null) Console.WriteLine("no object at " + parts[1]);
+        return found != null ? found.gameObject : null;
     }
 
     // what is on the screen: each active widget's path, and a label's text
     static void Show()
     {
-        foreach (var root in PlayerLoop.RootObjects)
-            Print(root.transform, root.name);
+        PrintAll(PlayerLoop.RootObjects.Select(r => r.transform), "");
     }
 
-    static void Print(Transform t, string path)
+    static void PrintAll(IEnumerable<Transform> objects, string parent)
     {
-        if (!t.gameObject.activeSelf) return;
-        var widget = t.GetComponent<UIWidget>();
-        if (widget != null && widget.enabled)
+        var seen = new Dictionary<string, int>();
+        foreach (var t in objects)
         {
-            var label = widget as UILabel;
-            Console.WriteLine(label != null ? path + " \"" + label.text.Replace("\n", "\\n") + "\"" : path);
+            if (!t.gameObject.activeSelf) continue;
+            int n;
+            seen[t.name] = n = seen.TryGetValue(t.name, out n) ? n + 1 : 1;
+            var path = parent + (n > 1 ? t.name + "#" + n : t.name);
+            var widget = t.GetComponent<UIWidget>();
+            if (widget != null && widget.enabled)
+            {
+                var label = widget as UILabel;
+                Console.WriteLine(label != null ? path + " \"" + label.text.Replace("\n", "\\n") + "\"" : path);
+            }
+            PrintAll(t.Cast<Transform>(), path + "/");
         }
-        foreach (Transform child in t)
-            Print(child, path + "/" + child.name);
     }
 }

@@ -26,10 +26,13 @@ public class CheatsPopup : NUIPopup {
     private void Awake() {
         _buttonsLayout = transform.Find("Buttons").GetComponent<UIGridLayout>();
         _menuLayout = transform.Find("Menu").GetComponent<UIGridLayout>();
+        AddMenuButton("Cheats", OpenCheats);
+        AddMenuButton("Debug", OpenDebug);
     }
 
     protected override void OnActivate() {
         base.OnActivate();
+        OpenCheats();
     }
 
     void OpenCheats() {

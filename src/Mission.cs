@@ -111,6 +111,8 @@ public class Mission : MonoBehaviourExt
 		MasteryCondition.Supervise(gameObject);
 
 		Singleton.events.onKill += OnKill;
+		Singleton.events.onMissionStarted(mission);
+		GameAnalytics.LogMissionStarted(mission);
 		StartCoroutine(StartingShow());
 	}
 
@@ -146,8 +148,6 @@ public class Mission : MonoBehaviourExt
 
 		_started = true;
 		startTime = Time.time;
-		Singleton.events.onMissionStarted(mission);
-		GameAnalytics.LogMissionStarted(mission);
 
 		StartTask(0);
 	}

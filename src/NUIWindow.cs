@@ -84,12 +84,14 @@ public class NUIWindow : NUIElement
 	{
 		bool wasOpen = windowManager.RemoveWindow(this);
 
-		base.Remove();
-
+		// the listeners hear of it while the window is still in place (the HUD shows itself again when the last
+		// popup closes, also when it is the HUD that closes); then it is put away
 		if (wasOpen)
 		{
 			windowManager.NotifyWindowClosed(this);
 		}
+
+		base.Remove();
 	}
 
 	internal void OnOpened()

@@ -261,13 +261,23 @@ public class Tutorial : MonoBehaviour
         }
     }
 
+    // the scripts of a mission part end with its mission; the part is done when the mission is completed
     void OnMissionFinished(Mission.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
     {
         var part = (TutorialState)state;
-        if (IsRunning() && part.IsMissionPart() && mission.@class == part.MissionClass() && Mission.IsSuccess(reason))
+        if (!IsRunning() || !part.IsMissionPart() || mission.@class != part.MissionClass())
+        {
+            return;
+        }
+
+        if (Mission.IsSuccess(reason))
         {
             _states.Done();
             Singleton.playerInfo.Save();
+        }
+        else
+        {
+            StopScripts();
         }
     }
 

@@ -64,8 +64,18 @@ namespace UnityEngine
         AnimationState State(string name)
         {
             AnimationState s;
-            if (!states.TryGetValue(name, out s)) states[name] = s = new AnimationState { name = name, clip = new AnimationClip { name = name } };
+            if (!states.TryGetValue(name, out s)) states[name] = s = new AnimationState { name = name, clip = clip != null && clip.name == name ? clip : new AnimationClip { name = name } };
             return s;
+        }
+
+        // a clip plays for its length (nothing is sampled); the default clip plays when the Animation is enabled
+        void OnEnable() { if (playAutomatically && clip != null) Play(); }
+        void Update()
+        {
+            AnimationState s;
+            if (playing == null || !states.TryGetValue(playing, out s)) return;
+            s.time += Time.deltaTime * s.speed;
+            if (s.time >= s.length && s.wrapMode != WrapMode.Loop && wrapMode != WrapMode.Loop) { s.time = s.length; playing = null; }
         }
         public IEnumerator GetEnumerator() { return states.Values.GetEnumerator(); }
         public int GetClipCount() { return states.Count; }
