@@ -47,9 +47,10 @@ public class Data : MonoBehaviour {
 		Load();
 	}
 
-	// the player's progress is loaded by now
+	// the player's progress is loaded by now; a completed upgrade changes the weapons' values again
 	public void PostInit() {
 		RefreshWeapons();
+		Singleton.events.onUpgradeCompleted += (entityId, upgrade) => RefreshWeapons();
 	}
 
 	public void TryReload() {

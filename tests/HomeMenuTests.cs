@@ -241,8 +241,9 @@ public class HomeMenuTests
         stats.xp += stats.nextLevelXP - stats.xp;
         Assert.True(World.RunUntil(() => Window<LevelUpPopup>() != null), "the level-up popup did not open");
         var reward = Singleton.data.GetLevelData(2);
-        // its claim button shows once the popup's Animation has played (the engine stand-in plays none yet): invoked
-        Window<LevelUpPopup>().okButton.onClick();
+        // its claim button shows once the popup's Animation has played
+        Assert.True(World.RunUntil(() => Window<LevelUpPopup>().okButton.gameObject.activeSelf), "no claim button");
+        Tap("LevelUpPopup(Clone)/OkButton");
         Assert.True(World.RunUntil(() => Window<LevelUpPopup>() == null), "the level-up popup did not close");
         Assert.Equal(new[] { soft + reward.rewardSoft, hard + reward.rewardHard, rp + reward.rewardRp }, new[] { stats.softCurrency, stats.hardCurrency, stats.rp });
         Assert.Equal("lvl 2", Text("HomeOverlay(Clone)/TopMenu/Stats/LevelLabel"));

@@ -263,14 +263,14 @@ public class ShopMenuTests
         float health = upgrades.GetSummaryStatsUpgrade().playerHealth;
         int soft = Stats.softCurrency, hard = Stats.hardCurrency;
 
-        MenuTouch.Tap(Node(screen, "s1"));
+        MenuTouch.Tap(Node(screen, "1"));
         MenuTouch.Tap(screen.button1);
         Assert.Equal(soft - 500, Stats.softCurrency);
-        Assert.Equal(UpgradeTreeNodePlate.State.Upgrading, Node(screen, "s1").state);
+        Assert.Equal(UpgradeTreeNodePlate.State.Upgrading, Node(screen, "1").state);
 
         MenuTouch.Tap(screen.button2);   // COMPLETE NOW
         Assert.Equal(hard - 5, Stats.hardCurrency);
-        Assert.True(MenuTouch.RunUntilRealTime(() => Node(screen, "s1").state == UpgradeTreeNodePlate.State.Upgraded));
+        Assert.True(MenuTouch.RunUntilRealTime(() => Node(screen, "1").state == UpgradeTreeNodePlate.State.Upgraded));
         Assert.Equal(health + 100, upgrades.GetSummaryStatsUpgrade().playerHealth);
         World.Run(3f);
         Assert.Equal("COMPLETED", screen.transform.Find("Right/StateLabel").GetComponent<UILabel>().text);
@@ -287,12 +287,12 @@ public class ShopMenuTests
         var screen = OpenSuitUpgrades();
         Stats.SpendMoney("soft", Stats.softCurrency - 499, "test", "test");
 
-        MenuTouch.Tap(Node(screen, "s1"));
+        MenuTouch.Tap(Node(screen, "1"));
         MenuTouch.Tap(screen.button1);
 
         Assert.Equal(499, Stats.softCurrency);
-        Assert.Equal(UpgradeTreeNodePlate.State.Available, Node(screen, "s1").state);
-        Assert.Null(Singleton.playerInfo.upgrades.GetUpgrade("player", Node(screen, "s1").node));
+        Assert.Equal(UpgradeTreeNodePlate.State.Available, Node(screen, "1").state);
+        Assert.Null(Singleton.playerInfo.upgrades.GetUpgrade("player", Node(screen, "1").node));
         Assert.NotNull(MenuTouch.Window<TutorialInfoPopup>());
         World.NoExceptions();
     }
@@ -302,14 +302,15 @@ public class ShopMenuTests
     {
         MenuTouch.StartPastTheTutorial();
         var tree = Singleton.data.upgradeTrees["smgTree"];
-        tree.GetNode("n1").CompleteUpgrade("smg1");
-        tree.GetNode("n2").CompleteUpgrade("smg1");
-        Assert.True(MenuTouch.RunUntilRealTime(() => tree.GetNode("n2").IsCompleted("smg1")));
+        tree.GetNode("1").CompleteUpgrade("smg1");
+        tree.GetNode("2").CompleteUpgrade("smg1");
+        Assert.True(MenuTouch.RunUntilRealTime(() => tree.GetNode("2").IsCompleted("smg1")));
         float btHealth = Stats.hpFromBTNodes;
 
         MenuTouch.Tap(MenuTouch.Window<HomeScreen>().transform.Find("Right/Objects/WeaponShopItemPlate/Button1"));
         var screen = Assert.IsType<UpgradeScreen>(Singleton.nui.screen);
-        var bt = Node(screen, "n4");
+        Assert.StartsWith("Power: 125 ", screen.transform.Find("PowerLabel").GetComponent<UILabel>().text);   // 100, +15 +10 from the nodes
+        var bt = Node(screen, "4");
         Assert.True(bt.IsBreakthroughNode());
 
         for (int attempt = 0; attempt < 20 && bt.state == UpgradeTreeNodePlate.State.Available; attempt++)
@@ -334,7 +335,7 @@ public class ShopMenuTests
             World.Run(4f);
         }
 
-        Assert.True(MenuTouch.RunUntilRealTime(() => tree.GetNode("n4").IsCompleted("smg1")));
+        Assert.True(MenuTouch.RunUntilRealTime(() => tree.GetNode("4").IsCompleted("smg1")));
         Assert.Equal(btHealth + UpgradeTreeData.BreakThroughHPBonus, Stats.hpFromBTNodes);
         World.NoExceptions();
     }

@@ -1,5 +1,5 @@
 // The tutorial: a new player's first mission, started from Home, runs the tutorial's first script; Finish ends it. Its parts follow in order and the current one is kept in the save; a failed tutorial mission
-// is played again; a side tutorial explains a feature once and completes it. Levels are built with the mission job's
+// is played again; the menu parts, touched as a player does, lead to the next tutorial mission; a side tutorial explains a feature once and completes it. Levels are built with the mission job's
 // level builder (Level, in MissionTests).
 using System.Linq;
 using UnityEngine;
@@ -102,6 +102,64 @@ public class TutorialTests
         Assert.Null(Window<TutorialInfoPopup>());
         Assert.True(Singleton.tutorial.tip.gameObject.activeSelf);
         World.NoExceptions();
+    }
+
+    // a new player's save with the tutorial at the given menu part, the game started at Home
+    static void StartAtPart(string part)
+    {
+        World.NewDevice();
+        World.Boot();
+        Singleton.playerInfo.stats.tutorialState = part;
+        Singleton.playerInfo.Save();
+        World.Run(0.5f);
+        World.Restart();
+        World.StartAtHome();
+        World.Run(1f);
+    }
+
+    // from the tip on the missions button to the tutorial's next mission, started from the missions screen
+    static void GoToTheNextMission(MissionData mission, string part, System.Type firstScript)
+    {
+        MenuTouch.Tap(Window<HomeScreen>().missionsButton);
+        TutorialInfoPopup popup = null;
+        Assert.True(World.RunUntil(() => (popup = Window<TutorialInfoPopup>()) != null), "no missions popup " + Level.State());
+        Tap(popup, "Button2");
+        var missions = Window<MissionsScreen>();
+        Assert.True(World.RunUntil(() => !missions.startButton.isDisabled && Singleton.tutorial.tip.gameObject.activeSelf));
+        World.Run(1f);
+        Level.Add(mission);
+        MenuTouch.Tap(missions.startButton, 0.1f);
+        Assert.True(World.RunUntil(() => { Level.TapTheMap(); return Level.Started(); }, 90f), "the mission did not start " + Level.State());
+        Assert.Equal(mission.id, Scene.Mission.mission.id);
+        Assert.Equal(part, Singleton.playerInfo.stats.tutorialState);
+        Assert.True(World.RunUntil(() => Object.FindObjectOfType(firstScript) != null), "the next part did not start");
+        World.NoExceptions();
+    }
+
+    [Fact]
+    public void The_menu_parts_play_through_at_Home_to_the_next_tutorial_mission()
+    {
+        // the shop: the reward buys a second tier 1 SMG, the only weapons left open
+        StartAtPart("HowToUseMenu");
+        var shop = Assert.IsType<ShopScreen>(Singleton.nui.screen);
+        Tap(Window<TutorialInfoPopup>(), "Button2");
+        World.Run(1f);
+        MenuTouch.Tap(shop.GetComponentsInChildren<WeaponTypePlate>().Single(p => p.GetWeaponType() == WeaponData.Type.Smg));
+        MenuTouch.Tap(shop.GetComponentsInChildren<WeaponShopItemPlate>().Single(p => ((WeaponShopItem)p.item).tier == 1 && !p.item.IsBought()));
+        MenuTouch.Tap(MenuTouch.Button("BUY"));
+        Assert.Equal(2, Singleton.playerInfo.weapons.EnumerateWeapons().Length);
+        MenuTouch.Tap(Window<HomeOverlay>().backButtonTransform);
+        GoToTheNextMission(Singleton.playerInfo.missions.NextOf("escalation"), "HowToPlayPart2", typeof(TutorialScript_HowToPlayPart2_HowToUseDroneStrikePart0));
+
+        // the upgrades: the equipped weapon's node 1, then the story mission
+        StartAtPart("HowToUseMenuPart2");
+        MenuTouch.Tap(Window<HomeScreen>().weaponUpgradeButton);
+        var upgrades = Assert.IsType<UpgradeScreen>(Singleton.nui.screen);
+        MenuTouch.Tap(upgrades.button1);
+        var node = Singleton.data.upgradeTrees[Singleton.data.weapons[Singleton.playerInfo.weapons.GetEquippedWeapon()].upgradeTreeId].GetNode("1");
+        Assert.NotNull(Singleton.playerInfo.upgrades.GetUpgrade(Singleton.playerInfo.weapons.GetEquippedWeapon(), node));
+        MenuTouch.Tap(Window<HomeOverlay>().backButtonTransform);
+        GoToTheNextMission(Singleton.playerInfo.missions.nextStory, "HowToPlayPart3", typeof(TutorialScript_HowToPlayPart3_HowToAvoidSnipersPart0));
     }
 
     [Fact]

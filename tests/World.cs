@@ -19,10 +19,12 @@ static class World
         Restart();
     }
 
-    // the same device started again: the game's objects are gone, what it saved stays
+    // the same device started again: the game's objects are gone, what it saved stays (and the game's clock and pause
+    // state start over, as in a new process)
     public static void Restart()
     {
         PlayerLoop.Reset();
+        TimeControl.Restart();
         Zenmetor.Plugins.AInAppPurchase.AInAppPurchase.AnswerPaidForTests = false;
     }
 

@@ -5,7 +5,7 @@ using UnityEngine;
 
 public class UILabel : UIWidget
 {
-    public enum Effect { None, Shadow, Outline }
+    public enum Effect { None, Outline }
 
     const float CharWidth = 0.5f;
     static readonly Regex ColorTags = new Regex(@"\[([0-9a-fA-F]{6}|-)\]");
@@ -20,7 +20,6 @@ public class UILabel : UIWidget
     [SerializeField] Color mEffectColor = Color.black;
     [SerializeField] Vector2 mEffectDistance = Vector2.one;
 
-    public UIFont font { get { return mFont; } set { mFont = value; } }
     public string text { get { return mText; } set { mText = value ?? ""; } }
     public int lineWidth { get { return mLineWidth; } set { mLineWidth = value; } }
     public bool multiLine { get { return mMultiline; } set { mMultiline = value; } }

@@ -4,7 +4,7 @@ using UnityEngine;
 
 public abstract class UIWidget : MonoBehaviour
 {
-    public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
+    public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom }
 
     [SerializeField] Color mColor = Color.white;
     [SerializeField] Pivot mPivot = Pivot.Center;

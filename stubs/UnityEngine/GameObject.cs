@@ -6,7 +6,6 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
     public sealed class GameObject : Object
     {
@@ -54,7 +53,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return this; } }
 
         public bool activeSelf { get { return activeSelfField; } }
-        public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
         public bool activeInHierarchy
         {
             get
@@ -72,11 +70,6 @@ namespace UnityEngine
             if (!value && was) Deactivate();
             activeSelfField = value;
             if (value && activeInHierarchy) Activate();
-        }
-
-        public void SetActiveRecursively(bool value)
-        {
-            foreach (var go in SelfAndDescendants(true).ToArray()) go.SetActive(value);
         }
 
         // Awake/OnEnable down the active hierarchy
@@ -98,8 +91,6 @@ namespace UnityEngine
                 if (c is Behaviour) ((Behaviour)c).OnBecameInactive();
         }
 
-        public bool CompareTag(string t) { return tag == t; }
-
         // --- components ---
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
@@ -111,7 +102,6 @@ namespace UnityEngine
             if (inScene && activeInHierarchy && c is Behaviour) ((Behaviour)c).OnBecameActive();
             return c;
         }
-        public Component AddComponent(string className) { return AddComponent(PlayerLoop.FindType(className)); }
 
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
         public Component GetComponent(Type type) { return components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed); }
@@ -125,22 +115,10 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
-        public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive)
         {
             if (!includeInactive && !activeInHierarchy) return new Component[0];
             return SelfAndDescendants(includeInactive).SelectMany(go => go.GetComponents(type)).ToArray();
-        }
-
-        public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-        public Component GetComponentInParent(Type type)
-        {
-            for (var t = transformField; t != null; t = t.parent)
-            {
-                var c = t.gameObject.GetComponent(type);
-                if (c != null) return c;
-            }
-            return null;
         }
 
         internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
@@ -158,10 +136,8 @@ namespace UnityEngine
         public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
         public Camera camera { get { return GetComponent<Camera>(); } }
         public Animation animation { get { return GetComponent<Animation>(); } }
-        public AudioSource audio { get { return GetComponent<AudioSource>(); } }
         public Light light { get { return GetComponent<Light>(); } }
         public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
-        public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
 
         // --- messages ---
 
@@ -176,7 +152,6 @@ namespace UnityEngine
         }
 
         public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
         public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
         public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
         {
@@ -187,8 +162,6 @@ namespace UnityEngine
         }
 
         public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
         public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
         {
             bool received = false;
@@ -225,21 +198,6 @@ namespace UnityEngine
                 return null;
             }
             return PlayerLoop.Roots().SelectMany(r => r.SelfAndDescendants(false)).FirstOrDefault(go => go.name == name);
-        }
-
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-        public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            return PlayerLoop.Roots().SelectMany(r => r.SelfAndDescendants(false)).Where(go => go.tag == tag).ToArray();
-        }
-
-        public static GameObject CreatePrimitive(PrimitiveType type)
-        {
-            var go = new GameObject(type.ToString());
-            go.AddComponent<MeshFilter>();
-            go.AddComponent<MeshRenderer>();
-            return go;
         }
 
         internal override void DestroyNow()

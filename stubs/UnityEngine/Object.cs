@@ -7,7 +7,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 4, NotEditable = 8, HideAndDontSave = 13 }
+    public enum HideFlags { DontSave = 4, HideAndDontSave = 13 }
 
     public class Object
     {
@@ -18,7 +18,6 @@ namespace UnityEngine
 
         public string name { get { return objectName; } set { objectName = value ?? ""; } }
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() { return id; }
         public override int GetHashCode() { return id; }
         public override bool Equals(object o) { return CompareBaseObjects(this, o as Object) && (o == null || o is Object); }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
@@ -53,7 +52,6 @@ namespace UnityEngine
             obj.DestroyNow();
         }
         public static void DestroyObject(Object obj) { Destroy(obj); }
-        public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
 
         internal virtual void DestroyNow() { destroyed = true; }
 
@@ -66,7 +64,6 @@ namespace UnityEngine
         // --- finding ---
 
         public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }
-        public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
         public static Object[] FindObjectsOfType(Type type) { return SceneObjects(type, false).ToArray(); }
         public static T[] FindObjectsOfType<T>() where T : Object { return SceneObjects(typeof(T), false).Cast<T>().ToArray(); }
         public static Object[] FindSceneObjectsOfType(Type type) { return SceneObjects(type, false).ToArray(); }

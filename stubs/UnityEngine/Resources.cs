@@ -39,7 +39,6 @@ namespace UnityEngine
         internal static void ClearCache() { cache.Clear(); }
 
         public static Object Load(string path) { return Load(path, typeof(Object)); }
-        public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 
         public static Object Load(string path, Type type)
         {
@@ -83,24 +82,12 @@ namespace UnityEngine
             return o;
         }
 
-        public static Object[] LoadAll(string path) { return new Object[0]; }
-        public static Object[] LoadAll(string path, Type type) { return new Object[0]; }
-        public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
-        public static void UnloadAsset(Object asset) { }
         public static AsyncOperation UnloadUnusedAssets() { return AsyncOperation.Done(); }
-        public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
-        public static ResourceRequest LoadAsync(string path, Type type) { return new ResourceRequest(Load(path, type)); }
 
         public static Object[] FindObjectsOfTypeAll(Type type)
         {
             return Object.SceneObjects(type, true).Concat(cache.Values.Where(v => type.IsInstanceOfType(v))).Distinct().ToArray();
         }
-    }
-
-    public class ResourceRequest : AsyncOperation
-    {
-        internal ResourceRequest(Object a) { asset = a; isDone = true; progress = 1f; }
-        public Object asset { get; private set; }
     }
 
     static class Prefab

@@ -8,11 +8,6 @@ namespace Zenmetor.Plugins.ASocial
 	{
 		readonly string cloudData;
 
-		public CloudConflictEventArgs(string cloudData)
-		{
-			this.cloudData = cloudData;
-		}
-
 		public string GetCloudData()
 		{
 			return cloudData;

@@ -7,11 +7,6 @@ namespace Zenmetor.Plugins.ASocial
 	{
 		readonly byte[] data;
 
-		public CloudDataLoadedEventArgs(byte[] data)
-		{
-			this.data = data;
-		}
-
 		public byte[] GetRawSaveData()
 		{
 			return data;

@@ -8,11 +8,6 @@ namespace Zenmetor.Plugins.ASocial
 	{
 		readonly string descriptor;
 
-		public WhispersyncConflictEventArgs(string descriptor)
-		{
-			this.descriptor = descriptor;
-		}
-
 		public string GetCloudStringDescriptor()
 		{
 			return descriptor;

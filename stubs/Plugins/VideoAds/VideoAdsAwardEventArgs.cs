@@ -4,13 +4,6 @@ using System.Collections.Generic;
 
 public class VideoAdsAwardEventArgs : EventArgs
 {
-	public VideoAdsAwardEventArgs(IList<VideoAdsReward> rewards)
-	{
-		Rewards = rewards;
-		foreach (var reward in rewards)
-			Sum += reward.Amount;
-	}
-
 	public IList<VideoAdsReward> Rewards { get; private set; }
 	public int Sum { get; private set; }
 }

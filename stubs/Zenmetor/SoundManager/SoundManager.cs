@@ -42,12 +42,6 @@ namespace Zenmetor.SoundManager
 		public float VolumeSounds { get; set; }
 		public bool IsPaused { get; private set; }
 
-		/// <summary>The latest plays, oldest first.</summary>
-		public IEnumerable<PlayRecord> Played { get { return played; } }
-
-		/// <summary>The names of the spawned instances that are playing now (a name once per instance).</summary>
-		public IList<string> Playing { get { return playing.AsReadOnly(); } }
-
 		/// <summary>A sound effect by name, or null for no name.</summary>
 		public ISoundEffect GetEffect(string name)
 		{
