@@ -1,4 +1,4 @@
-// Stand-in for Unity's audio: sources keep what they play and at which volume; nothing is heard (the device's).
+// Stand-in for Unity's audio: clips and the listener exist as the game names them; nothing is heard (the device's).
 namespace UnityEngine
 {
     public class AudioClip : Object

@@ -1,12 +1,12 @@
 // Stand-in for the Zenmetor framework's Zenmetor.SoundManager.SoundManager: hands out named sound effects and keeps
-// what plays, at which volume (Played, Playing); nothing is heard.
+// what plays, at which volume; nothing is heard.
 using System.Collections.Generic;
 
 namespace Zenmetor.SoundManager
 {
 	public class SoundManager
 	{
-		/// <summary>How many of the latest plays <see cref="Played"/> keeps.</summary>
+		/// <summary>How many of the latest plays it keeps.</summary>
 		public const int PlayedCapacity = 64;
 
 		/// <summary>One play: which sound and at which volume.</summary>
