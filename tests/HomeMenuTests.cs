@@ -284,6 +284,11 @@ public class HomeMenuTests
         Assert.Equal(UIUtil.FormatRpCurrencyString(won), Text("ChallengePopup(Clone)/Center/Button03/Label"));
         Assert.Equal("", Text("ChallengePopup(Clone)/Center/Button01/Label"));
 
+        // a scanned node that is not the best prize (whatever was drawn above): SCAN can still find it
+        Tap("ChallengePopup(Clone)/Top/CloseButton");
+        Singleton.playerInfo.missions.boostedRp = ChallengePopup.chances.Keys.Min();
+        ChallengePopup.Open();
+        World.Run(2f);
         var stats = Singleton.playerInfo.stats;
         stats.SpendMoney("hard", stats.hardCurrency - 9, "test", "test");
         Tap("ChallengePopup(Clone)/Bottom/BoostButton");

@@ -298,7 +298,7 @@ public class ShopMenuTests
     }
 
     [Fact]
-    public void A_breakthrough_node_is_attempted_in_the_chance_popup_until_it_succeeds()
+    public void A_breakthrough_attempt_in_the_chance_popup_fails_or_completes_the_node_by_its_chance()
     {
         MenuTouch.StartPastTheTutorial();
         var tree = Singleton.data.upgradeTrees["smgTree"];
@@ -313,7 +313,10 @@ public class ShopMenuTests
         var bt = Node(screen, "4");
         Assert.True(bt.IsBreakthroughNode());
 
-        for (int attempt = 0; attempt < 20 && bt.state == UpgradeTreeNodePlate.State.Available; attempt++)
+        // whatever is drawn, a node without chance fails, and an attempt whose chance is not drawn succeeds
+        var node = tree.GetNode("4");
+        node.successChanceMin = node.successChanceMax = 0;
+        foreach (bool sure in new[] { false, true })
         {
             Stats.EarnMoney("soft", 2000, "test", "test");
             Stats.EarnRP(10, "test", "test");
@@ -321,21 +324,23 @@ public class ShopMenuTests
             MenuTouch.Tap(bt);
             Assert.True(World.RunUntil(() => screen.button1.gameObject.activeInHierarchy));
             MenuTouch.Tap(screen.button1);   // ATTEMPT
-            var chance = MenuTouch.Window<ChanceUpgradePopup>();
-            Assert.NotNull(chance);
-            MenuTouch.Tap(chance.transform.Find("CenterBlock/PlusButton"));
-            MenuTouch.Tap(chance.transform.Find("CenterBlock/PlusButton"));
-            int optional = chance.optionalPrice;
+            var chancePopup = MenuTouch.Window<ChanceUpgradePopup>();
+            Assert.NotNull(chancePopup);
+            MenuTouch.Tap(chancePopup.transform.Find("CenterBlock/PlusButton"));
+            MenuTouch.Tap(chancePopup.transform.Find("CenterBlock/PlusButton"));
+            int optional = chancePopup.optionalPrice;
             Assert.True(optional > 0);
-            MenuTouch.Tap(chance.transform.Find("AttemptButton"));
+            chancePopup.isRPAffectSuccessChance = !sure;
+            MenuTouch.Tap(chancePopup.transform.Find("AttemptButton"));
 
             Assert.Null(MenuTouch.Window<ChanceUpgradePopup>());
             Assert.Equal(soft - 2000, Stats.softCurrency);
             Assert.Equal(rp - optional, Stats.rp);
             World.Run(4f);
+            if (!sure) Assert.Equal(UpgradeTreeNodePlate.State.Available, bt.state);
         }
 
-        Assert.True(MenuTouch.RunUntilRealTime(() => tree.GetNode("4").IsCompleted("smg1")));
+        Assert.True(MenuTouch.RunUntilRealTime(() => node.IsCompleted("smg1")));
         Assert.Equal(btHealth + UpgradeTreeData.BreakThroughHPBonus, Stats.hpFromBTNodes);
         World.NoExceptions();
     }

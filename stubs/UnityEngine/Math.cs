@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's math and value types (Vector2/3/4, Quaternion, Mathf, Color, Rect, Bounds, Ray, Matrix4x4, Random).
+// Stand-in for UnityEngine's math and value types (Vector2/3/4, Quaternion, Mathf, Color, Rect, Bounds, Ray, Matrix4x4, Random seeded anew at each start as Unity's).
 using System;
 
 namespace UnityEngine
@@ -49,7 +49,7 @@ namespace UnityEngine
 
     public static class Random
     {
-        static System.Random rng = new System.Random(1);
+        static System.Random rng = new System.Random();
         public static float value { get { return (float)rng.NextDouble(); } }
         public static float Range(float min, float max) { return min + (max - min) * value; }
         public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
