@@ -1,19 +1,21 @@
 using System;
 
-// The time told by the game's time server, which the device's clock cannot be trusted to give. There is no time
-// server to ask here, so the server time is never synchronised: GetCurrentUTCTime answers DateTime.MinValue, which
-// its callers take for "not synchronised" (they then count on the device's clock), and GetCurrentLocalTime answers
-// the device's local clock.
+// The time told by the game's time server, which the device's clock cannot be trusted to give. The time server is
+// outside the project and this machine's clock stands in for it: Init(true) synchronises with this machine's UTC clock,
+// and GetCurrentUTCTime answers it from then on (DateTime.MinValue before, which its callers take for "not
+// synchronised"); GetCurrentLocalTime answers the device's local clock.
 public static class ServerTime
 {
+	static bool _synchronised;
+
 	public static void Init(bool synchronise)
 	{
-		// no time server to synchronise with
+		_synchronised = synchronise;
 	}
 
 	public static DateTime GetCurrentUTCTime()
 	{
-		return DateTime.MinValue;
+		return _synchronised ? DateTime.UtcNow : DateTime.MinValue;
 	}
 
 	public static DateTime GetCurrentLocalTime()

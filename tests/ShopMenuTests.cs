@@ -1,8 +1,6 @@
 // The shop, the bank, the boxes and the upgrades, touched from the Home screen as a player does.
 using System;
-using System.Diagnostics;
 using System.Linq;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -48,18 +46,6 @@ static class MenuTouch
     public static string Text(Component root)
     {
         return string.Join("\n", root.GetComponentsInChildren<UILabel>().Select(l => l.text));
-    }
-
-    // an upgrade is completed a real second after its time is up when no server time is known (UpgradesSave)
-    public static bool RunUntilRealTime(Func<bool> done, double seconds = 3)
-    {
-        var clock = Stopwatch.StartNew();
-        while (!done() && clock.Elapsed.TotalSeconds < seconds)
-        {
-            PlayerLoop.Frame();
-            Thread.Sleep(5);
-        }
-        return done();
     }
 }
 
@@ -270,7 +256,7 @@ public class ShopMenuTests
 
         MenuTouch.Tap(screen.button2);   // COMPLETE NOW
         Assert.Equal(hard - 5, Stats.hardCurrency);
-        Assert.True(MenuTouch.RunUntilRealTime(() => Node(screen, "1").state == UpgradeTreeNodePlate.State.Upgraded));
+        Assert.Equal(UpgradeTreeNodePlate.State.Upgraded, Node(screen, "1").state);
         Assert.Equal(health + 100, upgrades.GetSummaryStatsUpgrade().playerHealth);
         World.Run(3f);
         Assert.Equal("COMPLETED", screen.transform.Find("Right/StateLabel").GetComponent<UILabel>().text);
@@ -304,7 +290,8 @@ public class ShopMenuTests
         var tree = Singleton.data.upgradeTrees["smgTree"];
         tree.GetNode("1").CompleteUpgrade("smg1");
         tree.GetNode("2").CompleteUpgrade("smg1");
-        Assert.True(MenuTouch.RunUntilRealTime(() => tree.GetNode("2").IsCompleted("smg1")));
+        World.Run(0.5f);
+        Assert.True(tree.GetNode("2").IsCompleted("smg1"));
         float btHealth = Stats.hpFromBTNodes;
 
         MenuTouch.Tap(MenuTouch.Window<HomeScreen>().transform.Find("Right/Objects/WeaponShopItemPlate/Button1"));
@@ -340,7 +327,16 @@ public class ShopMenuTests
             if (!sure) Assert.Equal(UpgradeTreeNodePlate.State.Available, bt.state);
         }
 
-        Assert.True(MenuTouch.RunUntilRealTime(() => node.IsCompleted("smg1")));
+        // the success completes the node at once: its button takes nothing again
+        Assert.True(node.IsCompleted("smg1"));
+        Assert.Equal(UpgradeTreeNodePlate.State.Upgraded, bt.state);
+        Assert.Equal("COMPLETED", screen.transform.Find("Right/StateLabel").GetComponent<UILabel>().text);
+        Assert.Equal(btHealth + UpgradeTreeData.BreakThroughHPBonus, Stats.hpFromBTNodes);
+        int softAfter = Stats.softCurrency, hardAfter = Stats.hardCurrency;
+        UICamera.Tap(screen.button1.gameObject);
+        World.Run(1f);
+        Assert.Equal(softAfter, Stats.softCurrency);
+        Assert.Equal(hardAfter, Stats.hardCurrency);
         Assert.Equal(btHealth + UpgradeTreeData.BreakThroughHPBonus, Stats.hpFromBTNodes);
         World.NoExceptions();
     }
