@@ -4,7 +4,8 @@ using Zenmetor.Localization;
 
 //----------------------------------------------------------------------------
 // A mystery box: the shop screen takes the price and adds a spin, opening the box uses the spin up
-// and gives one item drawn from the box (BoxData rows of the box).
+// and gives one item drawn from the box (BoxData rows of the box). Given (the offer when money is short), it is
+// bought the same way.
 
 [XmlType("boxItem")]
 public class BoxShopItem : ConsumableShopItem
@@ -32,10 +33,19 @@ public class BoxShopItem : ConsumableShopItem
 		return true;
 	}
 
-	// opens the box: the popup draws an item from it and gives it
+	// uses a box as the shop's BUY does; short of its currency, the next offer (NUI.ShowNotEnoughMoney)
 	public override void Give()
 	{
-		BoxPopup.Open().Init(id);
+		var stats = Singleton.playerInfo.stats;
+		if (stats.SpendMoney(currency, price, "OneSpin", "MysteryBox"))
+		{
+			stats.AddMysteryBoxSpinCount(id, 1);
+			Purchase();
+		}
+		else
+		{
+			Singleton.nui.ShowNotEnoughMoney(currency, price);
+		}
 	}
 
 	// opens a bought box, or shows what the box holds when none is left to open
@@ -44,7 +54,7 @@ public class BoxShopItem : ConsumableShopItem
 		if (count > 0)
 		{
 			Singleton.playerInfo.stats.SubMysteryBoxSpinCount(id, 1);
-			Give();
+			BoxPopup.Open().Init(id);	// the popup draws an item from the box and gives it
 			Singleton.playerInfo.Save();
 			RefreshState();
 		}

@@ -131,7 +131,7 @@ public class ShopMenuTests
     }
 
     [Fact]
-    public void A_purchase_without_enough_money_is_refused_and_points_to_more_money()
+    public void A_purchase_without_enough_money_is_refused_and_the_offered_box_costs_its_price_or_leads_to_the_next_offer()
     {
         var shop = OpenShop("WeaponsButton");
         int soft = Stats.softCurrency, hard = Stats.hardCurrency;
@@ -153,10 +153,28 @@ public class ShopMenuTests
         MenuTouch.Tap(MenuTouch.Button("BUY", "[8ce659]$2,500"));
         Assert.False(Singleton.playerInfo.weapons.HasWeapon("shotgun1"));
         Assert.Contains("NOT ENOUGH", MenuTouch.Text(MenuTouch.Window<TutorialInfoPopup>()));
-
         Assert.Equal(soft, Stats.softCurrency);
         Assert.Equal(hard, Stats.hardCurrency);
         Assert.Equal("smg1", Singleton.playerInfo.weapons.GetEquippedWeapon());
+
+        // YES buys the offered RP box with its price and opens it once
+        int rp = Stats.rp, boxPrice = ((BoxShopItem)Singleton.shopData.GetShopItem("mysteryBoxRp")).price;
+        MenuTouch.Tap(MenuTouch.Button("YES"));
+        Assert.Equal(rp - boxPrice, Stats.rp);
+        Assert.True(World.RunUntil(() => MenuTouch.Text(MenuTouch.Window<BoxPopup>()).Contains("You got: ")));
+        MenuTouch.Tap(MenuTouch.Button("Get reward"));
+        Assert.Null(MenuTouch.Window<BoxPopup>());
+        Assert.Equal(0, Stats.GetMysteryBoxSpinCount("mysteryBoxRp"));
+
+        // without the box's RP, YES opens nothing and offers the next box
+        Stats.SpendMoney("soft", Stats.softCurrency, "test", "test");
+        Stats.SpendRP(Stats.rp, "test", "test");
+        MenuTouch.Tap(MenuTouch.Button("BUY", "[8ce659]$2,500"));
+        MenuTouch.Tap(MenuTouch.Button("YES"));
+        Assert.Null(MenuTouch.Window<BoxPopup>());
+        Assert.Contains("NOT ENOUGH [59bfff]RP", MenuTouch.Text(MenuTouch.Window<TutorialInfoPopup>()));
+        Assert.Equal(0, Stats.GetMysteryBoxSpinCount("mysteryBoxRp"));
+        Assert.Equal(hard, Stats.hardCurrency);
         World.NoExceptions();
     }
 
