@@ -11,7 +11,6 @@ public class ShopConfig
 {
 	[XmlArray("items")]
 	[XmlArrayItem("weaponItem", typeof(WeaponShopItem))]
-	[XmlArrayItem("abilityItem", typeof(AbilityShopItem))]
 	[XmlArrayItem("consumableItem", typeof(ConsumableShopItem))]
 	[XmlArrayItem("boxItem", typeof(BoxShopItem))]
 	[XmlArrayItem("packItem", typeof(PackShopItem))]

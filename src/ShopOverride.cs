@@ -10,7 +10,6 @@ public class ShopOverride
 {
 	[XmlArray("overrides")]
 	[XmlArrayItem("weaponItem", typeof(WeaponShopItem))]
-	[XmlArrayItem("abilityItem", typeof(AbilityShopItem))]
 	[XmlArrayItem("consumableItem", typeof(ConsumableShopItem))]
 	[XmlArrayItem("boxItem", typeof(BoxShopItem))]
 	[XmlArrayItem("packItem", typeof(PackShopItem))]

@@ -92,7 +92,7 @@ public class ShopMenuTests
         var plates = shop.GetComponentsInChildren<CommonShopItemPlate>().ToList();
         Assert.Equal(Singleton.shopData.shopConfig.FindGroup("consumables").rawItemRefs.Select(r => r.item.id), plates.Select(p => p.item.id));
         Assert.Contains(plates, p => p is ConsumableShopItemPlate && p.item is ConsumableShopItem && !(p.item is BoxShopItem));
-        Assert.Contains(plates, p => p is AbilityShopItemPlate);
+        Assert.DoesNotContain(plates, p => p.item is AbilityShopItem);   // the screen cannot select an ability
         Assert.Contains(plates, p => p.item is BoxShopItem);
         Assert.Contains(plates, p => p.item is PackShopItem);
         World.NoExceptions();
