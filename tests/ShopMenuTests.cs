@@ -329,14 +329,14 @@ public class ShopMenuTests
             MenuTouch.Tap(bt);
             Assert.True(World.RunUntil(() => screen.button1.gameObject.activeInHierarchy));
             MenuTouch.Tap(screen.button1);   // ATTEMPT
-            var chancePopup = MenuTouch.Window<ChanceUpgradePopup>();
-            Assert.NotNull(chancePopup);
-            MenuTouch.Tap(chancePopup.transform.Find("CenterBlock/PlusButton"));
-            MenuTouch.Tap(chancePopup.transform.Find("CenterBlock/PlusButton"));
-            int optional = chancePopup.optionalPrice;
+            var chance = MenuTouch.Window<ChanceUpgradePopup>();
+            Assert.NotNull(chance);
+            MenuTouch.Tap(chance.transform.Find("CenterBlock/PlusButton"));
+            MenuTouch.Tap(chance.transform.Find("CenterBlock/PlusButton"));
+            int optional = chance.optionalPrice;
             Assert.True(optional > 0);
-            chancePopup.isRPAffectSuccessChance = !sure;
-            MenuTouch.Tap(chancePopup.transform.Find("AttemptButton"));
+            chance.isRPAffectSuccessChance = !sure;
+            MenuTouch.Tap(chance.transform.Find("AttemptButton"));
 
             Assert.Null(MenuTouch.Window<ChanceUpgradePopup>());
             Assert.Equal(soft - 2000, Stats.softCurrency);
