@@ -332,10 +332,10 @@ public class Bot : Human {
         rocket.source = this;
         rocket.data = p;
         rocket.target = () => targetPos;
-        if (data.HasMod("rocket")) {
-            rocket.data.damage = data.GetParam<float>("rocket", 0, rocket.data.damage);
-        }
         rocket.damage = rocket.data.damage;
+        if (data.HasMod("rocket")) {
+            rocket.damage = data.GetParam<float>("rocket", 0, rocket.data.damage);
+        }
 
         if (attentionEffect != null) {
             Destroy(attentionEffect);
