@@ -176,6 +176,9 @@ public class CharacterVisual : CharacterComponent
 
     public void ShowShadow(bool show)
     {
-        _shadow.SetActive(show);
+        if (_shadow)
+        {
+            _shadow.SetActive(show);
+        }
     }
 }
