@@ -76,7 +76,7 @@ public class Cover:MonoBehaviourExt
 
   public bool IsFullyBroken()
   {
-    return destructibles.Count == 0;
+    return GetDestructibles().Count == 0;
   }
   // coverless covers
   public bool IsCovered() { return placeIn != PlaceIn.SitUnc && placeIn != PlaceIn.StandUnc; }
