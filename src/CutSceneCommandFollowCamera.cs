@@ -102,11 +102,12 @@ public sealed class CutSceneCommandFollowCamera : CutSceneCommand
       Vector3 from = target.position;
       foreach (Vector3 to in agent.path.corners)
       {
-        if (Vector3.Distance(from, to) >= remainingLookAheadDist)
+        float segmentDist = Vector3.Distance(from, to);
+        if (segmentDist >= remainingLookAheadDist)
         {
           from += remainingLookAheadDist * (to - from).normalized;
         }
-        remainingLookAheadDist -= Vector3.Distance(from, to);
+        remainingLookAheadDist -= segmentDist;
         if (remainingLookAheadDist <= 0f)
         {
           break;
