@@ -24,11 +24,13 @@ public sealed class CutSceneCommandFollowUpPlayerCamera : CutSceneCommand
   public float AimSpeedDegreePerSecond = 15;
 
   private float m_InitialTime;
+  private float m_LastTime;
 
   public override void Begin()
   {
     base.Begin();
     m_InitialTime = TimeControl.realTime;
+    m_LastTime = m_InitialTime;
     Scene.Camera.enabled = false;
   }
 
@@ -57,7 +59,7 @@ public sealed class CutSceneCommandFollowUpPlayerCamera : CutSceneCommand
 
     if (angle > 0.01)
     {
-      var deltaTime = t - m_InitialTime;
+      var deltaTime = t - m_LastTime;
 
       var not_lerped_angle = this.AimSpeedDegreePerSecond * Mathf.Deg2Rad;
       var max_angle = not_lerped_angle * deltaTime;
@@ -74,6 +76,7 @@ public sealed class CutSceneCommandFollowUpPlayerCamera : CutSceneCommand
     {
       CameraTransform.LookAt(target);
     }
+    m_LastTime = t;
 
     return true;
   }
