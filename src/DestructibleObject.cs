@@ -137,7 +137,8 @@ public class DestructibleObject : Destructible
 			Transform elementTransform = element.gameObject.transform;
 			FracItem fracItem;
 			fracItem = new FracItem();
-			Bounds bounds = element.gameObject.GetComponent<Collider>().bounds;
+			Collider elementCollider = element.gameObject.GetComponent<Collider>();
+			Bounds bounds = (elementCollider ? elementCollider : element.gameObject.GetComponentInChildren<Collider>()).bounds;
 			Vector3 localCenter = elementTransform.worldToLocalMatrix.MultiplyPoint(bounds.center);
 			fracItem.effectGO = Instantiate (fractureEffect, elementTransform.position + elementTransform.localToWorldMatrix.MultiplyVector(localCenter), elementTransform.rotation) as GameObject;
 			fracItem.effectTransform = fracItem.effectGO.transform;
