@@ -72,7 +72,7 @@ public class Drone : Character, IShooter {
             .ToList();
         var range = IsEnemy() ? 5 : 3;
         var tooCloseRange = IsEnemy() ? 2f : 1.5f;
-        while (places.Count() < 80) {
+        while (fireFrom.Any() && places.Count() < 80) {
             foreach (var f in fireFrom.Shuffle()) {
                 if (places.Count() >= 80) {
                     break;
@@ -90,7 +90,7 @@ public class Drone : Character, IShooter {
                 places.Add(p);
             }
         }
-        var firstPlace = places.First();
+        var firstPlace = places.FirstOrDefault() ?? new Place() { place = transform.position };
 
         foreach (var place in new HashSet<Place>(places)) {
             if (places.Any(p => p != place && Vector3.Distance(p.place, place.place) < tooCloseRange)) {
