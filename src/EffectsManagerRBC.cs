@@ -229,7 +229,7 @@ public class EffectsManagerRBC : MonoBehaviour
 			min.y = min.y - 10 - 10;
 			
 			collider.center = min + 0.5f * (max - min);
-			collider.size = 0.5f * (max - min);
+			collider.size = max - min;
 		}
 		_killBoxBoundsCalculated = true;
 	}
@@ -1013,7 +1013,7 @@ public class EffectsManagerRBC : MonoBehaviour
 	public void HideDecals(GameObject parent)
 	{
 		int childCount = parent.transform.GetChildCount();
-		_decalIndexBuffer.Clear();
+		int bufferStart = _decalIndexBuffer.Count;
 		for(int i = 0; i < childCount; i++)
 		{
 			GameObject gameObject = parent.transform.GetChild(i).gameObject;
@@ -1024,10 +1024,14 @@ public class EffectsManagerRBC : MonoBehaviour
 				HideDecals(gameObject);
 		}
 
-		foreach(int index in _decalIndexBuffer)
+		for(int j = bufferStart; j < _decalIndexBuffer.Count; j++)
 		{
+			int index = _decalIndexBuffer[j];
 			ReuseDecal(_decals[index].prefab, _decals[index].gameObject);
+			_decals[index].prefab = null;
+			_decals[index].gameObject = null;
 		}
+		_decalIndexBuffer.RemoveRange(bufferStart, _decalIndexBuffer.Count - bufferStart);
 	}
 
 	
