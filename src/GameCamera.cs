@@ -329,8 +329,9 @@ public class GameCamera : MonoBehaviour {
 		}
 
 		Vector3 playerRotationAngles = _playerTransform.rotation.eulerAngles; playerRotationAngles.y = characterAngleY;
+		_playerTransform.rotation = Quaternion.Euler(playerRotationAngles);
 		Vector3 destinationAngles = _transform.rotation.eulerAngles;
-		if (_angleYLockEnabled) { destinationAngles.y = _cameraAngleY; }
+		destinationAngles.y = _cameraAngleY;
 		destinationAngles.x = _cameraAngleX;
 		destinationAngles.z = 0;
 
