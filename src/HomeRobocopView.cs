@@ -84,8 +84,8 @@ public class HomeRobocopView : MonoBehaviour
             atmospherics.gameObject.SetActive(Singleton.quality.smokeInMainMenu);
         }
 
-		_baseDocumentationPos = robocopDocumentationPlate.transform.position;
-		robocopDocumentationPlate.transform.position += new Vector3(documentationShift.x, documentationShift.y, 0);
+		_baseDocumentationPos = robocopDocumentationPlate.transform.localPosition;
+		robocopDocumentationPlate.transform.localPosition += new Vector3(documentationShift.x, documentationShift.y, 0);
 		
 		ReloadRobocop();
 		
