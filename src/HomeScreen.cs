@@ -115,7 +115,7 @@ public class HomeScreen : BaseHomeScreen
 		GetComponent( ref _buttonsTransform, "Buttons" );
 		
 		_basePosLeft = _leftObjectsTransform.localPosition;
-		_basePosRight = _leftObjectsTransform.localPosition;
+		_basePosRight = _rightObjectsTransform.localPosition;
 		_basePosDownButtons = _buttonsTransform.localPosition;
 
 		_timeLeft = Home.instance.robocopView.TimeBeforeHideAll;
