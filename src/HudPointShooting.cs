@@ -231,7 +231,10 @@ public class HudPointShooting : HudComponent
 
 		Singleton.timeControl.RunBulletTime(0, normalBulletTimeScale, 0f, 0.4f, normalBulletTimeScale, 1f, false);
 
-		SwitchWeaponModifier(false);
+		if (_player != null)
+		{
+			SwitchWeaponModifier(false);
+		}
 
 		foreach (var character in Scene.Enemies)
 		{
@@ -291,6 +294,7 @@ public class HudPointShooting : HudComponent
 			if (point != null)
 			{
 				Character target = point.target;
+				int countBefore = point.count;
 				if (target != null)
 				{
 					float bulletMass = weapon is Firearm ? (weapon as Firearm).bulletMass : .03f;
@@ -317,7 +321,10 @@ public class HudPointShooting : HudComponent
 					target.OnDamage(info);
 				}
 
-				RemovePoint(point.target);				
+				if (point.count == countBefore)
+				{
+					RemovePoint(point.target);
+				}
 			}
 
 			if (IsLastEnemy() && !_lastEnemyBulletTimeStarted)
