@@ -343,6 +343,8 @@ public class HudScan : HudComponent {
                     _numOccupiedPositions += 1;
                     break;
                 }
+                if (positionOK)
+                    break;
             }
         }
 
