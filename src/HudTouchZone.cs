@@ -217,7 +217,7 @@ public class HudTouchZone : MonoBehaviour
         {
             if (_isTapping)
             {
-                if (onTap != null)
+                if (onTap != null && GetPressDuration() < MaxPressDurationToLookLikeTap)
                     onTap.Invoke();
 
                 _isTapping = false;
