@@ -7,6 +7,7 @@ public class MasteryConditionKillInARowWithTapToFire : MasteryCondition
   #region members
   private int _abilityID;
   private int _numKills;
+  private int _bestKills;
   #endregion
   #region interface
   public static string GetCondition()
@@ -35,6 +36,7 @@ public class MasteryConditionKillInARowWithTapToFire : MasteryCondition
         _abilityID = Singleton.nui.hud.GetPointShootingAbilityID();
         _numKills = 1;
       }
+      _bestKills = Mathf.Max(_bestKills, _numKills);
     }
   }
 
@@ -42,7 +44,7 @@ public class MasteryConditionKillInARowWithTapToFire : MasteryCondition
   {
     if (Mission.IsSuccess(reason) && IsFulfilled() == false)
     {
-      if (_numKills >= Util.ConvertGeneric<int>(arguments[0]))
+      if (_bestKills >= Util.ConvertGeneric<int>(arguments[0]))
       {
         Fulfill();
       }
