@@ -346,8 +346,8 @@ public sealed class MissionsScreen : BaseHomeScreen
                 {
                     WeaponData data = null;
                     Singleton.data.weapons.TryGetValue(id, out data);
-                    if (((data != null) && (data.tier == 0 || data.tier == mission.tier) && mission.IsStory()) ||
-                        ((data != null) && (data.type.ToString().ToLower() == mission.needWeaponType.ToLower()) && !mission.IsStory()) &&
+                    if ((((data != null) && (data.tier == 0 || data.tier == mission.tier) && mission.IsStory()) ||
+                        ((data != null) && (data.type.ToString().ToLower() == mission.needWeaponType.ToLower()) && !mission.IsStory())) &&
                          (weaponForSelect == null || weaponForSelect.power < data.power))
                     {
                         weaponForSelect = data;
