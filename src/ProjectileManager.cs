@@ -228,6 +228,8 @@ public class ProjectileManager : MonoBehaviour
 				_trailTracerWidth[_nextProjectileID] = firearm.tracerWidth;
 				_trailAmmoIndices[_nextProjectileID] = ammoIndex;
 				_projectiles[_nextProjectileID].lineRenderer.enabled = true;
+				if (_projectiles[_nextProjectileID].lineRenderer.sharedMaterial)
+					Destroy(_projectiles[_nextProjectileID].lineRenderer.sharedMaterial);
 				_projectiles[_nextProjectileID].lineRenderer.material = (Material)Instantiate(ammoTrailMaterial) as Material;
 				_projectiles[_nextProjectileID].lineRenderer.SetVertexCount(0);
 				_projectiles[_nextProjectileID].lineRenderer.SetColors(AmmoMaterials[ammoIndex].trailStartColor0, AmmoMaterials[ammoIndex].trailEndColor0);
@@ -453,7 +455,7 @@ public class ProjectileManager : MonoBehaviour
 						Destructible hitDestructible = Util.FindComponentUpwards<Destructible>(cRaycastHit.collider.gameObject);
 						GameObject hitObstacle = (!hitCharacter && !hitDestructible) ? hitObject : null;
 
-						if (hitCharacter == character)
+						if (hitCharacter && hitCharacter == character)
 						{
 							_projectiles[i].pos = cRaycastHit.point + 0.001f * _projectiles[i].vel.normalized;
 						}
@@ -525,7 +527,7 @@ public class ProjectileManager : MonoBehaviour
 									bool pointShoot = character != null && character is Player && (character as Player).isPointShooting; 
 
 									// Determine if this thing can be hit by the ballistics
-									if (character.IsBallisticsUsed() && character.ProjectilePiercing(cRaycastHit, hitCharacter, hitDestructible, hitObstacle))
+									if (character && character.IsBallisticsUsed() && character.ProjectilePiercing(cRaycastHit, hitCharacter, hitDestructible, hitObstacle))
 									{
 										_projectiles[i].pos = cRaycastHit.point + 0.001f * _projectiles[i].vel.normalized;
 									}
