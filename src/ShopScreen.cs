@@ -313,7 +313,8 @@ public sealed class ShopScreen : BaseHomeScreen
 			if(selectedPlate != plate)
 				SelectPlate(plate);
 		};
-		plate.SetNumber(_shopElements.Count + 1);
+		int plateIndex = _shopElements.Count(e => e is BaseShopItemPlate);
+		plate.SetNumber(plateIndex + 1);
 
 		float width = plate.GetWidth();
 		float height = plate.GetHeight();
@@ -323,9 +324,9 @@ public sealed class ShopScreen : BaseHomeScreen
 		plate.cachedTransform.SetLocal(_gridX + width * 0.5f, 0f, -10);
 		_gridX += width + ItemsMargin;
 		
-		if(_shopElements.Count < 3)
+		if(plateIndex < 3)
 		{
-			plate.PlayAppearAnimation(0.2f + _shopElements.Count * 0.35f);
+			plate.PlayAppearAnimation(0.2f + plateIndex * 0.35f);
 		}
 		
 		_shopElements.Add(plate);
