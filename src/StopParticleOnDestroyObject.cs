@@ -54,7 +54,7 @@ public class StopParticleOnDestroyObject : MonoBehaviour
 		_activeObjectsList.RemoveAll(po => po.activeObject == null || !po.activeObject.activeInHierarchy || po.destructible == null || po.destructible.IsDestroyed() || po.timeLeft <= 0.0f);
 		if(_activeObjectsList.Count > 0) {
 			for(int i = 0; i < _activeObjectsList.Count; i++) {
-				EmitParticles(_activeObjectsList[i].particlePosition, _activeObjectsList[i].particleNormal, (_activeObjectsList[i].shockDuration - _activeObjectsList[i].timeLeft), _activeObjectsList[i].numParticles);
+				EmitParticles(_activeObjectsList[i].particlePosition, _activeObjectsList[i].particleNormal, _activeObjectsList[i].timeLeft, _activeObjectsList[i].numParticles);
 			}
 		} else {
 			_active = false;
