@@ -83,6 +83,7 @@ public class TimeControl : MonoBehaviour {
     set {
       _physicsFixedTimestep = value;
       _updateScale = true;
+      _updateFixedDeltaTime = true;
     }
   }
 
