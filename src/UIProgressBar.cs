@@ -4,6 +4,7 @@ public class UIProgressBar : MonoBehaviour
 {
 	public UISprite bar;
 	private float _progressValue;
+	private bool _progressApplied;
 	
 	public float barMaxWidth
 	{
@@ -26,8 +27,9 @@ public class UIProgressBar : MonoBehaviour
 		set
 		{
 			float val = Mathf.Clamp01(value);
-			if (Mathf.Abs(val - _progressValue) > float.Epsilon)
+			if (!_progressApplied || Mathf.Abs(val - _progressValue) > float.Epsilon)
 			{
+				_progressApplied = true;
 				_progressValue = val;
 				UpdateState();
 			}
