@@ -273,7 +273,8 @@ public class UpgradeTreeData {
 		public override void Sum(NodeData node_) {
 			var node = node_ as WeaponNodeData;
 
-			this.ammunitionModifier = node.ammunitionModifier;
+			if(!string.IsNullOrEmpty(node.ammunitionModifier))
+				this.ammunitionModifier = node.ammunitionModifier;
 			this.reloadingTimeAdd += node.reloadingTimeAdd;
 			this.criticalMultiplierAdd += node.criticalMultiplierAdd;
 			this.accuracyAdd += node.accuracyAdd;
