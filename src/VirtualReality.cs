@@ -32,6 +32,12 @@ public class VirtualReality : MonoBehaviour
        vrSphere.transform.parent = parent;          
     }
 
+	void OnDestroy()
+	{
+		if (shaderCamera)
+			DestroyImmediate(shaderCamera);
+	}
+
 	void OnPreRender()
 	{
 		if(renderTexture != null)
