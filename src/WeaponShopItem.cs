@@ -247,8 +247,10 @@ public class WeaponShopItem : CommonShopItem
 		get
 		{
 			WeaponData wd = this.GetWeaponData();
-			float totalDmg =  ( wd.damageToHumans + wd.damageToRobots + wd.damageToCovers ) / 3;
-			float totalRof = wd.rateOfFire * ( ( wd.burstNumShots > 0 ) ? wd.burstNumShots : 1 );
+			UpgradeTreeData.WeaponNodeData wud = Singleton.playerInfo.upgrades.GetSummaryWeaponUpgrade( this.weapon );
+			float totalDmg =  ( ( wd.damageToHumans - wud.damageToHumansAdd ) + ( wd.damageToRobots - wud.damageToRobotsAdd ) + ( wd.damageToCovers - wud.damageToCoversAdd ) ) / 3;
+			float burstNumShots = wd.burstNumShots - wud.burstNumShotsAdd;
+			float totalRof = ( wd.rateOfFire - wud.rateOfFireAdd ) * ( ( burstNumShots > 0 ) ? burstNumShots : 1 );
 	
 			return ( int ) ( totalDmg * totalRof );
 		}
@@ -259,12 +261,11 @@ public class WeaponShopItem : CommonShopItem
 		get
 		{
 			WeaponData wd = this.GetWeaponData();
-			UpgradeTreeData.WeaponNodeData wud = Singleton.playerInfo.upgrades.GetSummaryWeaponUpgrade( this.weapon );
-			float dmgHum = wd.damageToHumans + wud.damageToHumansAdd;
-			float dmgRob = wd.damageToRobots + wud.damageToRobotsAdd;
-			float dmgCov = wd.damageToCovers + wud.damageToCoversAdd;
-			float rateOfFire = wd.rateOfFire + wud.rateOfFireAdd;
-			float burstNumShots = wd.burstNumShots + wud.burstNumShotsAdd;
+			float dmgHum = wd.damageToHumans;
+			float dmgRob = wd.damageToRobots;
+			float dmgCov = wd.damageToCovers;
+			float rateOfFire = wd.rateOfFire;
+			float burstNumShots = wd.burstNumShots;
 
 			float totalDmg =  ( dmgHum + dmgRob + dmgCov ) / 3;
 			float totalRof = rateOfFire * ( ( burstNumShots > 0 ) ? burstNumShots : 1 );
@@ -278,11 +279,13 @@ public class WeaponShopItem : CommonShopItem
 		get
 		{
 			WeaponData wd = this.GetWeaponData();
-			float totalDmg =  ( wd.damageToHumans + wd.damageToRobots + wd.damageToCovers ) / 3;
-			float totalRof = wd.rateOfFire * ( ( wd.burstNumShots > 0 ) ? wd.burstNumShots : 1 );
-			float hpsPerHps = wd.heatReduceSpeedUsual / wd.heatPerShot;
+			UpgradeTreeData.WeaponNodeData wud = Singleton.playerInfo.upgrades.GetSummaryWeaponUpgrade( this.weapon );
+			float totalDmg =  ( ( wd.damageToHumans - wud.damageToHumansAdd ) + ( wd.damageToRobots - wud.damageToRobotsAdd ) + ( wd.damageToCovers - wud.damageToCoversAdd ) ) / 3;
+			float burstNumShots = wd.burstNumShots - wud.burstNumShotsAdd;
+			float totalRof = ( wd.rateOfFire - wud.rateOfFireAdd ) * ( ( burstNumShots > 0 ) ? burstNumShots : 1 );
+			float hpsPerHps = wd.heatReduceSpeedUsual / ( wd.heatPerShot - wud.heatPerShotAdd );
 
-			return ( int )( totalDmg * totalRof * wd.numPellets * hpsPerHps / ( wd.accuracy + 1 ) );
+			return ( int )( totalDmg * totalRof * ( wd.numPellets - wud.numPelletsAdd ) * hpsPerHps / ( ( wd.accuracy - wud.accuracyAdd ) + 1 ) );
 		}
 	}
 
@@ -292,15 +295,15 @@ public class WeaponShopItem : CommonShopItem
 		{
 			WeaponData wd = this.GetWeaponData();
 			UpgradeTreeData.WeaponNodeData wud = Singleton.playerInfo.upgrades.GetSummaryWeaponUpgrade( this.weapon );
-			float accuracy = wd.accuracy + wud.accuracyAdd;			
-			float dmgHum = wd.damageToHumans + wud.damageToHumansAdd;
-			float dmgRob = wd.damageToRobots + wud.damageToRobotsAdd;
-			float dmgCov = wd.damageToCovers + wud.damageToCoversAdd;
-			float rateOfFire = wd.rateOfFire + wud.rateOfFireAdd;
-			float burstNumShots = wd.burstNumShots + wud.burstNumShotsAdd;
-			float heatReduceSpeed = wd.heatReduceSpeedUsual + wud.heatReduceSpeedAdd;;
-			float heatPerShot = wd.heatPerShot + wud.heatPerShotAdd;;
-			float numPellets = wd.numPellets + wud.numPelletsAdd;
+			float accuracy = wd.accuracy;			
+			float dmgHum = wd.damageToHumans;
+			float dmgRob = wd.damageToRobots;
+			float dmgCov = wd.damageToCovers;
+			float rateOfFire = wd.rateOfFire;
+			float burstNumShots = wd.burstNumShots;
+			float heatReduceSpeed = wd.heatReduceSpeedUsual + wud.heatReduceSpeedAdd;
+			float heatPerShot = wd.heatPerShot;
+			float numPellets = wd.numPellets;
 
 			float totalDmg =  ( dmgHum + dmgRob + dmgCov ) / 3;
 			float totalRof = rateOfFire * ( ( burstNumShots > 0 ) ? burstNumShots : 1 );
