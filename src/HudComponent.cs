@@ -15,8 +15,8 @@ public abstract class HudComponent : MonoBehaviourExt
 
 	public void UnregisterPlayer()
 	{
-		_player = null;
 		OnPlayerUnregistered();
+		_player = null;
 	}
 
 	public virtual void OnLayout()
