@@ -173,7 +173,7 @@ public class HomeRobocopView : MonoBehaviour
 			}
 			else
 			{
-				if (_isTapping)
+				if (_isTapping && GetPressDuration() < MaxPressDurationToLookLikeTap)
 				{
 					if (_homeScreen != null)
 					{
