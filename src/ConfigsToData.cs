@@ -5,6 +5,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Globalization;
 using UnityEngine;
 
 public static class ConfigsToData {
@@ -84,7 +85,7 @@ public static class ConfigsToData {
                         continue;
 
                     else
-                        fieldInfo.SetValue(resultRow, Convert.ChangeType(value, fieldInfo.FieldType));
+                        fieldInfo.SetValue(resultRow, Convert.ChangeType(value, fieldInfo.FieldType, CultureInfo.InvariantCulture));
                 }
                 catch (Exception) {
                 }
