@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Globalization;
 using UnityEngine;
 
 using Object = UnityEngine.Object;
@@ -1668,7 +1669,7 @@ public static class Util {
         if (typeof(T) == typeof(int))
             return (T)(object) Int32.Parse(str);
         if (typeof(T) == typeof(float))
-            return (T)(object) Single.Parse(str);
+            return (T)(object) Single.Parse(str, CultureInfo.InvariantCulture);
         throw new Exception(string.Format("convertion to '{0}' failed", typeof(T).Name));
     }
 
