@@ -89,7 +89,7 @@ public class HomeRobocop : MonoBehaviour
 			string[] glowColor = Util.Split(data.modelGlowColor, ",");
 			if (glowColor.Length == 4)
 			{
-				Color color = new Color((float)System.Convert.ToDouble(glowColor[0]), (float)System.Convert.ToDouble(glowColor[1]), (float)System.Convert.ToDouble(glowColor[2]), (float)System.Convert.ToDouble(glowColor[3]));
+				Color color = new Color((float)System.Convert.ToDouble(glowColor[0], System.Globalization.CultureInfo.InvariantCulture), (float)System.Convert.ToDouble(glowColor[1], System.Globalization.CultureInfo.InvariantCulture), (float)System.Convert.ToDouble(glowColor[2], System.Globalization.CultureInfo.InvariantCulture), (float)System.Convert.ToDouble(glowColor[3], System.Globalization.CultureInfo.InvariantCulture));
 				newMaterial.SetColor("_Color", color);
 				_shaderHelperShopScreen.light02.light.color = color;
 			}
