@@ -1,5 +1,6 @@
 // The config tables: ConfigsToData turns a Converted/*.yaml.txt table into rows, Data loads them all.
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Xunit;
 
@@ -40,5 +41,21 @@ public class DataTests
         Assert.Null(Data.Mission("no-such-mission"));
         Assert.Contains(data.MissionsOfClassTier("training", 1), m => m.IsTraining());
         World.NoExceptions();
+    }
+
+    [Fact]
+    public void On_a_device_whose_locale_writes_a_decimal_comma_the_tables_read_their_numbers_alike()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            World.Boot();
+            Assert.Equal(1.2f, Singleton.data.weapons["smg1"].accuracyBase);
+            Assert.Equal(new[] { 0.5f, 0.75f, 1f }, MissionOption.powerRatios);
+            Assert.Equal(0.5f, MissionOption.modCapFrom);
+            World.NoExceptions();
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 }

@@ -49,6 +49,7 @@ public class SettingsCodesCheatsTests
         Assert.Equal(0f, Singleton.settings.Sensitivity);
         Assert.False(Singleton.settings.Notifications);
         Assert.All(Ui.GetComponentsInChildren<UISimpleSlider>(), s => Assert.Equal(0f, s.progressValue));
+        Assert.All(Ui.GetComponentsInChildren<UISimpleSlider>(), s => Assert.True(UI.UIUtil.GetWidth(s.bar.bar) <= 0.001f, "the bar is not empty"));
         Assert.False(Ui.GetComponentsInChildren<UISettingsToggle>().Single().toggle);
         World.NoExceptions();
     }

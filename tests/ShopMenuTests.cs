@@ -91,6 +91,7 @@ public class ShopMenuTests
         shop = OpenShopItemsFromHome();
         var plates = shop.GetComponentsInChildren<CommonShopItemPlate>().ToList();
         Assert.Equal(Singleton.shopData.shopConfig.FindGroup("consumables").rawItemRefs.Select(r => r.item.id), plates.Select(p => p.item.id));
+        Assert.Equal(plates.Select((p, i) => (i + 1).ToString()), plates.Select(p => p.numberLabel.text));   // separators uncounted
         Assert.Contains(plates, p => p is ConsumableShopItemPlate && p.item is ConsumableShopItem && !(p.item is BoxShopItem));
         Assert.DoesNotContain(plates, p => p.item is AbilityShopItem);   // the screen cannot select an ability
         Assert.Contains(plates, p => p.item is BoxShopItem);
@@ -282,6 +283,20 @@ public class ShopMenuTests
         World.Restart();
         World.Boot();
         Assert.Equal(health + 100, Singleton.playerInfo.upgrades.GetSummaryStatsUpgrade().playerHealth);
+        World.NoExceptions();
+    }
+
+    [Fact]
+    public void A_weapons_ammunition_stays_when_a_later_node_of_its_tree_completes()
+    {
+        MenuTouch.StartPastTheTutorial();
+        var upgrades = Singleton.playerInfo.upgrades;
+        foreach (var nodeId in new[] { "6", "7" })   // Ammunition (ArmorPiercing), then Heat sink (no ammunition)
+        {
+            upgrades.RunUpgrade("smg1", Singleton.data.upgradeTrees["smgTree"].GetNode(nodeId)).Complete();
+            upgrades.Update(true);
+        }
+        Assert.Equal(WeaponData.AmmoType.ArmorPiercing, Singleton.data.weapons["smg1"].ammunition);
         World.NoExceptions();
     }
 
