@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// touches and looks-ups on the interface, as the start program's tap/show do (menus2's test helpers)
+// touches and looks-ups on the interface, as the start program's tap/show do
 static class MenuTouch
 {
     // a touch, then a second for what it starts (the texts type themselves in)
