@@ -247,10 +247,8 @@ public class WeaponShopItem : CommonShopItem
 		get
 		{
 			WeaponData wd = this.GetWeaponData();
-			UpgradeTreeData.WeaponNodeData wud = Singleton.playerInfo.upgrades.GetSummaryWeaponUpgrade( this.weapon );
-			float totalDmg =  ( ( wd.damageToHumans - wud.damageToHumansAdd ) + ( wd.damageToRobots - wud.damageToRobotsAdd ) + ( wd.damageToCovers - wud.damageToCoversAdd ) ) / 3;
-			float burstNumShots = wd.burstNumShots - wud.burstNumShotsAdd;
-			float totalRof = ( wd.rateOfFire - wud.rateOfFireAdd ) * ( ( burstNumShots > 0 ) ? burstNumShots : 1 );
+			float totalDmg =  ( wd.damageToHumansBase + wd.damageToRobotsBase + wd.damageToCoversBase ) / 3;
+			float totalRof = wd.rateOfFireBase * ( ( wd.burstNumShotsBase > 0 ) ? wd.burstNumShotsBase : 1 );
 	
 			return ( int ) ( totalDmg * totalRof );
 		}
@@ -279,13 +277,11 @@ public class WeaponShopItem : CommonShopItem
 		get
 		{
 			WeaponData wd = this.GetWeaponData();
-			UpgradeTreeData.WeaponNodeData wud = Singleton.playerInfo.upgrades.GetSummaryWeaponUpgrade( this.weapon );
-			float totalDmg =  ( ( wd.damageToHumans - wud.damageToHumansAdd ) + ( wd.damageToRobots - wud.damageToRobotsAdd ) + ( wd.damageToCovers - wud.damageToCoversAdd ) ) / 3;
-			float burstNumShots = wd.burstNumShots - wud.burstNumShotsAdd;
-			float totalRof = ( wd.rateOfFire - wud.rateOfFireAdd ) * ( ( burstNumShots > 0 ) ? burstNumShots : 1 );
-			float hpsPerHps = wd.heatReduceSpeedUsual / ( wd.heatPerShot - wud.heatPerShotAdd );
+			float totalDmg =  ( wd.damageToHumansBase + wd.damageToRobotsBase + wd.damageToCoversBase ) / 3;
+			float totalRof = wd.rateOfFireBase * ( ( wd.burstNumShotsBase > 0 ) ? wd.burstNumShotsBase : 1 );
+			float hpsPerHps = wd.heatReduceSpeedUsual / wd.heatPerShotBase;
 
-			return ( int )( totalDmg * totalRof * ( wd.numPellets - wud.numPelletsAdd ) * hpsPerHps / ( ( wd.accuracy - wud.accuracyAdd ) + 1 ) );
+			return ( int )( totalDmg * totalRof * wd.numPelletsBase * hpsPerHps / ( wd.accuracyBase + 1 ) );
 		}
 	}
 
