@@ -30,7 +30,7 @@ public class Destructible : MonoBehaviourExt
 		}
 	}
 	
-	private void WakeUp()
+	protected void WakeUp()
 	{
 		if (this._wakeupSources != null && !this._wakeupSources.Contains(this))
 		{

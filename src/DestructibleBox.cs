@@ -66,6 +66,8 @@ public class DestructibleBox : Destructible {
 		}
 		
 		base.OnDamage(damageInfo);
+		if (_isDestroyed)
+			WakeUp(); // the box is gone before its deferred wake-up would come: it wakes now and its neighbours after the timeout
 	}
 
 	public override void OnWakeUp() {
