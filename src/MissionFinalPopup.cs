@@ -159,8 +159,8 @@ public class MissionFinalPopup : NUIPopup {
 			AddStat(Strings.GetString("Cover Destroyed"), Scene.Score.coversDestoyed, 75);
 			AddStat(Strings.GetString("Weakspot Hit"), m.weakSpotHits, targetMission ? 65 : 75);
 			
-			AddStat(Strings.GetString("TOTAL SCORE"), null, _totalScore, Color.white);
 			Singleton.playerInfo.statistics.AddTotalScore(_totalScore);
+			AddStat(Strings.GetString("TOTAL SCORE"), null, _totalScore, Color.white);
 			
 			AddStat(Strings.GetString("XP GAINED"), null, reward.xp, Color.white);
 		
