@@ -158,7 +158,7 @@ public class StoryScreen : BaseHomeScreen {
         var plate = AttachElement<StoryBossPlate>();
         Util.SetParentAndReset(plate.cachedTransform, _items);
         plate.SetScale(1.2f);
-        plate.Init(boss, neutralized, !_beforeMission);
+        plate.Init(boss, neutralized, boss == _currentBoss && !_beforeMission);
         _nextItemX += plate.width / 2;
         Util.SetLocalX(plate.cachedTransform, _nextItemX);
         _nextItemX += plate.width / 2 + _platesSpacing;
