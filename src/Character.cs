@@ -362,6 +362,10 @@ public class Character : MonoBehaviourExt {
             _animatorSpeed = 0.0f;
         }
 
+        if (state is Staying && Singleton.quality.HitSoundsOnScene && exclamationSound != string.Empty) {
+            Scene.EffectsManager.PlayCachedSound(exclamationSound, transform.position);
+        }
+
         if (state is NotAlive) {
             StopMovement();
 
@@ -442,10 +446,6 @@ public class Character : MonoBehaviourExt {
                 _delayedDying = false;
                 OnDying();
             }
-        }
-
-        if (state is Staying && Singleton.quality.HitSoundsOnScene && exclamationSound != string.Empty) {
-            Scene.EffectsManager.PlayCachedSound(exclamationSound, transform.position);
         }
 
         if (state is Moving) {
