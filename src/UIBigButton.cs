@@ -63,17 +63,12 @@ public class UIBigButton : UIBaseButton
 		GetComponent(ref _line, "Line");
 		GetComponent(ref _saleLine, "SaleLine");
 		GetComponent(ref _tiles, "Tiles");
+		_tiles.material = new Material(_tiles.material);
 		
 		SetSize(width, height);
 		SetStyle(defaultStyle);
 	}
 
-	void Start()
-	{
-
-		_tiles.material = new Material(_tiles.material);
-	}
-	
 	
 	
 	public void SetStyle(Style style)

@@ -58,16 +58,12 @@ public class UIMainButton : UIBaseButton
 		GetComponent(ref _label2, "Label2");
 		GetComponent(ref _line, "Line");
 		GetComponent(ref _tiles, "Tiles");
+		_tiles.material = new Material(_tiles.material);
 		
 		SetSize(width, height);
 		SetStyle(defaultStyle);
 	}
 
-	void Start()
-	{	
-		_tiles.material = new Material(_tiles.material);
-	}
-	
 	
 	
 	public void SetStyle(Style style)
