@@ -337,7 +337,7 @@ public static class GameAnalytics
     _buffer[ "mt" ]           = GetMissionType(lastMission);
     _buffer[ "md" ]           = lastMission != null ? lastMission.diffMod : string.Empty;
     _buffer[ "ml" ]           = lastMission != null ? lastMission.n.ToString() : string.Empty;
-    _buffer[ "mt" ]           = lastMission != null ? lastMission.tier.ToString() : string.Empty;
+    _buffer[ "mtr" ]          = lastMission != null ? lastMission.tier.ToString() : string.Empty;
     _buffer[ "mid" ]          = lastMission != null ? lastMission.id : string.Empty;
     _buffer[ "exp" ]          = Singleton.playerInfo.stats.xp.ToString();
     _buffer[ "tig" ]          = Singleton.playerInfo.stats.playingTime.ToString();
