@@ -8,14 +8,14 @@ public abstract class UIAnimationCustomField<Type> : UIAnimation where Type : st
     public Component component;
     public string field;
 
-	public UIAnimationAlpha Setup(Component component, string field, Type from, Type to, float delay, 
+	public UIAnimationCustomField<Type> Setup(Component component, string field, Type from, Type to, float delay, 
 		float duration, Interpolators.EasingType easingType)
 	{
 		this.component = component;
 		this.field = field;
 		this.from = from;
 		this.to = to;
-		return Setup(delay, duration, easingType) as UIAnimationAlpha;
+		return Setup(delay, duration, easingType) as UIAnimationCustomField<Type>;
 	}
 
 	protected override void OnUpdate(float factor)
