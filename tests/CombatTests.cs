@@ -1,5 +1,6 @@
-// The fight: a shot of the player's weapon hurts an enemy by what HitInfo/DamageInfo make of the weapon's damage, a
-// kill is reported; the mission's mastery conditions are kept as met or missed. The level is built as in MissionTests.
+// The fight: a shot of the player's weapon hurts an enemy by what HitInfo/DamageInfo make of the weapon's damage and
+// its modifiers, a kill is reported and scored; the mission's mastery conditions are kept as met or missed. The level
+// is built as in MissionTests.
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -26,6 +27,14 @@ public class CombatTests
         Assert.Equal(health - gun.damageToHumans * gun.criticalMultiplier, thug.health, 3);
         Assert.True(thug.IsAlive());
 
+        // a damage boost raises the critical multiplier too
+        var boost = gun.gameObject.AddComponent<DamageBoostModifier>();
+        World.Run(0.1f);
+        health = thug.health;
+        Hit(gun, thug.transform.Find("chest_Bone/Head").gameObject);
+        Assert.Equal(health - gun.damageToHumans * gun.data.criticalMultiplier * boost.criticalMultiplierModifier, thug.health, 3);
+        boost.Release();
+
         for (int shots = 0; thug.IsAlive() && shots < 100; shots++) Hit(gun, thug.gameObject);
         Assert.False(thug.IsAlive());
         Assert.Same(thug, killed);
@@ -33,6 +42,11 @@ public class CombatTests
         Assert.Empty(Scene.Enemies);
         Assert.Equal(1, Singleton.statistics.missionStatistics.totalEnemyKills);
         World.Run(5f);
+
+        // the results count the kill, a target at 50, and that is the score kept for the player
+        Cheat.CompleteMission();
+        Level.LeaveFinalPopup(Level.FinalPopup());
+        Assert.Equal(50, Singleton.playerInfo.statistics.globalStatistics.accumulatedTotalScore);
         World.NoExceptions();
     }
 

@@ -17,7 +17,12 @@ public class MissionTests
         var stats = Singleton.playerInfo.stats;
         int soft = stats.softCurrency, xp = stats.xp;
 
+        var log = new System.IO.StringWriter();
+        var console = System.Console.Error;
+        System.Console.SetError(log);   // the analytics stand-in writes the events to the log
         Cheat.CompleteMission();
+        System.Console.SetError(console);
+        Assert.Contains("\"mt\":\"escalation\"", log.ToString());   // the mission's type is reported
         var popup = Level.FinalPopup();
         World.Run(5f);
         var texts = Level.Texts(popup.gameObject);
@@ -69,6 +74,19 @@ public class MissionTests
         Assert.True(World.RunUntil(() => Singleton.nui.screen is StoryScreen && !Singleton.loader.IsLoadingOrFading()), "no story screen after the mission");
         Assert.True(World.RunUntil(() => { Level.TapTheMap(); return Singleton.nui.screen is HomeScreen; }, 90f), "the story did not lead home");
         Assert.True(Singleton.playerInfo.missions.IsMissionCompleted(mission.id));
+        World.NoExceptions();
+    }
+
+    [Fact]
+    public void After_a_later_story_mission_the_boss_beaten_before_stays_shown_neutralized()
+    {
+        Level.StartFromHome("story-1-4");  // Crane's; Vallon, the tier's first boss, is beaten before
+        Cheat.CompleteMission();
+        Level.LeaveFinalPopup(Level.FinalPopup(), false);
+        StoryBossPlate vallon = null;
+        Assert.True(World.RunUntil(() => Singleton.nui.screen is StoryScreen &&
+            (vallon = Singleton.nui.screen.GetComponentsInChildren<StoryBossPlate>().FirstOrDefault(p => p.boss.id == "vallon")) != null), "no story screen after the mission");
+        Assert.True(vallon.transform.Find("Neutralized").gameObject.activeSelf);
         World.NoExceptions();
     }
 

@@ -40,10 +40,17 @@ public class WindowTests
         popup.Init("Title", "Text");
         bool clicked = false;
         var button = popup.AddButton("OK", UIMainButton.Style.Positive, () => clicked = true);
+        var wide = popup.AddButton("CANCEL");
+        wide.SetWidth(600f);   // sized as it is made, as the shop sizes its buttons
         Assert.Equal(1, Singleton.nui.GetActivePopupsCount());
         Assert.Same(popup, Windows.FindActiveWindowOfType<NUIPopup>());
 
         World.Run(1f);
+        foreach (var b in new[] { button, wide })   // each button's tiles are scaled to its own size
+        {
+            var tiles = b.transform.Find("Tiles").GetComponent<UITexture>();
+            Assert.Equal(UI.UIUtil.GetWidth(tiles) / tiles.mainTexture.width, tiles.material.GetVector("_Scale").x, 3);
+        }
         Assert.True(UICamera.Tap(button.gameObject));
         Assert.True(clicked);
         Assert.Equal(0, Singleton.nui.GetActivePopupsCount());
